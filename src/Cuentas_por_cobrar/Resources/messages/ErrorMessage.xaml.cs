@@ -1,0 +1,21 @@
+using System.Windows;
+
+namespace Cuentas_por_cobrar.Resources.Messages
+{
+    /// <summary>
+    /// Lógica de interacción para ErrorMessage.xaml
+    /// </summary>
+    public partial class ErrorMessage : Window
+    {
+        public ErrorMessage(string errorMessage)
+        {
+            InitializeComponent();
+            ErrorMessageTextBlock.Text = errorMessage;
+        }
+
+        private void OkButton_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+    }
+}
