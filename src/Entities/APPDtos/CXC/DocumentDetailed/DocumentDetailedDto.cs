@@ -1,0 +1,38 @@
+namespace Entities.APPDtos.CXC.DocumentDetailed
+{
+    public class DocumentDetailedDto
+    {
+        public int NroUnico { get; set; }
+        public string TipoDoc { get; set; } = default!;
+        public string NumeroD { get; set; } = default!;
+        public string NroCtrol { get; set; } = default!;
+        public string Detalle { get; set; } = default!;
+        public string ID3 { get; set; } = default!;
+        public string DescripProveedor { get; set; } = default!;
+        public string RepresentateProveedor { get; set; } = default!;
+        public string CodOper { get; set; } = default!;
+        public DateTime Posteo { get; set; }
+        public DateTime Emision { get; set; }
+        public DateTime Vence { get; set; }
+        public decimal Factor { get; set; }
+        public decimal Subtotal { get; set; }
+        public decimal PrimerDescto { get; set; }
+        public decimal SegundoDescto { get; set; }
+        public decimal Fletes { get; set; }
+        public decimal TExento { get; set; }
+        public decimal TGravable { get; set; }
+        public decimal MtoTax { get; set; }
+        public string Nota1 { get; set; } = default!;
+        public string Nota2 { get; set; } = default!;
+        public string Nota3 { get; set; } = default!;
+        public string Nota4 { get; set; } = default!;
+        public string Nota5 { get; set; } = default!;
+        public string Nota6 { get; set; } = default!;
+        public string Nota7 { get; set; } = default!;
+        public string Nota8 { get; set; } = default!;
+        public string Nota9 { get; set; } = default!;
+        public string Nota10 { get; set; } = default!;
+        public List<DocumentDetailedItemDto> Items { get; set; } = new List<DocumentDetailedItemDto>();
+        public List<DocumentDetailedPaymentInstrumentDto> PaymentInstruments { get; set; } = new List<DocumentDetailedPaymentInstrumentDto>();
+    }
+}

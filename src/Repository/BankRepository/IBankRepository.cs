@@ -1,0 +1,10 @@
+using Entities.SAINTEntities;
+using Repository.DBContextFolder;
+
+namespace Repository.BankRepository
+{
+    public interface IBankRepository
+    {
+        void RegisterBankMovement(ApplicationDbContext context, SBTRANEntity movement);
+    }
+}

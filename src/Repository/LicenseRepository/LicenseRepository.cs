@@ -1,0 +1,6 @@
+namespace Repository.LicenseRepository
+{
+    public class LicenseRepository : ILicenseRepository
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using Entities.SAINTEntities;
+
+namespace Repository.SACORRELSISRepository
+{
+    public interface ISACORRELSISRepository
+    {
+        Task<SACORRELSISEntity?> GetByFieldName(string fieldName);
+    }
+}

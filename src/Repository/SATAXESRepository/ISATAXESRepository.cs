@@ -1,0 +1,9 @@
+using Entities.SAINTEntities;
+
+namespace Repository.SATAXESRepository
+{
+    public interface ISATAXESRepository
+    {
+        Task<List<SATAXESEntity>> GetAllWithFilter(string? filter, int esLibroI, int esReten);
+    }
+}

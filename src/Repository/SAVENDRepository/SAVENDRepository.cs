@@ -1,0 +1,6 @@
+namespace Repository.SAVENDRepository
+{
+    public class SAVENDRepository : ISAVENDRepository
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Repository.SBBANCRepository
+{
+    public interface ISBBANCRepository
+    {
+    }
+}

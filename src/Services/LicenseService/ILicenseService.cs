@@ -1,0 +1,6 @@
+namespace Services.LicenseService
+{
+    public interface ILicenseService
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Services.LicenseService
+{
+    public class LicenseService : ILicenseService
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Services.SACORRELSISService
+{
+    public interface ISACORRELSISService
+    {
+        Task<string> GetCurrentCorrel(string fieldName);
+    }
+}

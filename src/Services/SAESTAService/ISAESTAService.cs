@@ -1,0 +1,7 @@
+namespace Services.SAESTAService
+{
+    public interface ISAESTAService
+    {
+        string GetCurrentCodEsta();
+    }
+}

@@ -1,0 +1,6 @@
+namespace Services.SAVENDService
+{
+    public interface ISAVENDService
+    {
+    }
+}

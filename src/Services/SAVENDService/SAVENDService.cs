@@ -1,0 +1,6 @@
+namespace Services.SAVENDService
+{
+    public class SAVENDService : ISAVENDService
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace Utilities.CryptographyUtility
+{
+    public interface ICryptographyUtility
+    {
+        string Encrypt(string plainText);
+        string Decrypt(string cipherText);
+    }
+}
