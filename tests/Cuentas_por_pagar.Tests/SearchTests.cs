@@ -108,13 +108,13 @@ namespace Cuentas_por_pagar.Tests
             Assert.True((await service.AddReport(new ReportEntity { Name = "CXP_Comprobante_PAG", Report = "<v1/>" })).Item1);
             ReportEntity existing = (await service.GetReportByName("CXP_Comprobante_PAG")).Item1!;
 
-            ReportService designer = new ReportService(new ReportRepository(_database.NewContext()));
-            Assert.True((await designer.UpdateReport(new ReportEntity { ID = existing.ID, Name = "CXP_Comprobante_PAG", Report = "<v2/>" })).Item1);
-            Assert.Equal("<v2/>", (await designer.GetAllReports()).Item1.Single().Report);
-            Assert.Null((await designer.GetReportByName("Otro")).Item1);
+            Assert.True((await service.UpdateReport(new ReportEntity { ID = existing.ID, Name = "CXP_Comprobante_PAG", Report = "<v2/>" })).Item1);
+            Assert.True((await service.UpdateReport(new ReportEntity { ID = existing.ID, Name = "CXP_Comprobante_PAG", Report = "<v3/>" })).Item1);
+            Assert.Equal("<v3/>", (await service.GetAllReports()).Item1.Single().Report);
+            Assert.Null((await service.GetReportByName("Otro")).Item1);
 
-            Assert.True((await designer.DeleteReport(existing.ID)).Item1);
-            Assert.Empty((await designer.GetAllReports()).Item1);
+            Assert.True((await service.DeleteReport(existing.ID)).Item1);
+            Assert.Empty((await service.GetAllReports()).Item1);
         }
 
         public void Dispose()

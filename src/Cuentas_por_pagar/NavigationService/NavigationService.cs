@@ -25,7 +25,7 @@ namespace Cuentas_por_pagar.NavigationService
             window.ShowInTaskbar = false;
             return window.ShowDialog();
         }
-        public void NavigateToNewWindow(string viewName, object viewModel = null, bool closeCurrentWindow = true)
+        public void NavigateToNewWindow(string viewName, object viewModel = null, bool closeCurrentWindow = true, bool showMaximized = false)
         {
             // Resolver la nueva ventana a partir de su nombre
             Window newWindow = _scope.ResolveNamed<Window>(viewName);
@@ -42,6 +42,11 @@ namespace Cuentas_por_pagar.NavigationService
 
             // Establecer la nueva ventana como la MainWindow de la aplicación
             Application.Current.MainWindow = newWindow;
+
+            if (showMaximized)
+            {
+                newWindow.WindowState = WindowState.Maximized;
+            }
 
             // Mostrar la nueva ventana
             newWindow.Show();

@@ -1,6 +1,4 @@
-using Cuentas_por_pagar.Resources.CustomMessageBox;
 using Cuentas_por_pagar.ViewModel;
-using Entities.ObjectsJson.SaleRemittance;
 using System;
 using System.Runtime.InteropServices;
 using System.Windows;

@@ -1,4 +1,3 @@
-using Cuentas_por_pagar.Commands;
 using System;
 using System.Windows;
 using System.Windows.Controls;

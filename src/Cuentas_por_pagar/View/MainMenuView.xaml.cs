@@ -1,7 +1,5 @@
 using Cuentas_por_pagar.Resources.CustomControls;
-using Cuentas_por_pagar.Resources.CustomMessageBox;
 using Cuentas_por_pagar.ViewModel;
-using Entities.ObjectsJson.SaleRemittance;
 using System;
 using System.Runtime.InteropServices;
 using System.Windows;

@@ -1,4 +1,3 @@
-using Cuentas_por_pagar.Utilities;
 using Cuentas_por_pagar.ViewModel;
 using Entities.APPEntities;
 using System;

@@ -1,6 +1,3 @@
-using Cuentas_por_pagar.Services;
-using Cuentas_por_pagar.Services.NetSparkle;
-using Cuentas_por_pagar.Utilities;
 using System;
 using System.Reflection;
 using System.Windows;

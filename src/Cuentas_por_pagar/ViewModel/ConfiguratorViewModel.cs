@@ -3,6 +3,7 @@ using saintEntities = Entities.SAINTEntities;
 using service = Services;
 using Autofac;
 using Cuentas_por_pagar.View;
+using Cuentas_por_pagar.View.Search;
 using Cuentas_por_pagar.ViewModel.Search;
 using Entities.APPEntities;
 using Services;

@@ -1,5 +1,4 @@
 using Autofac;
-using Cuentas_por_pagar.Commands;
 using Cuentas_por_pagar.NavigationService;
 using Entities.APPDtos.CXC;
 using Entities.APPDtos.CXC.DocumentDetailed;

@@ -1,4 +1,3 @@
-using Cuentas_por_pagar.Utilidades;
 using System.CodeDom.Compiler;
 using System.Diagnostics.CodeAnalysis;
 using System.Diagnostics.Tracing;

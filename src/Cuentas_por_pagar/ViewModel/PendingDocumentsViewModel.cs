@@ -1,5 +1,4 @@
 using Cuentas_por_pagar.NavigationService;
-using Cuentas_por_pagar.Utilidades;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

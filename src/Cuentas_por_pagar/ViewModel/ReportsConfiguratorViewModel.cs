@@ -1,4 +1,3 @@
-using Cuentas_por_pagar.Utilidades;
 using Services.DatabaseService;
 using Services.ReportService;
 using System;

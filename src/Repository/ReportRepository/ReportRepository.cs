@@ -27,12 +27,14 @@ namespace Repository.ReportRepository
         {
             _context.Reports.Add(report);
             await _context.SaveChangesAsync();
+            _context.ChangeTracker.Clear();
         }
 
         public async Task Update(ReportEntity report)
         {
             _context.Reports.Update(report);
             await _context.SaveChangesAsync();
+            _context.ChangeTracker.Clear();
         }
 
         public async Task Delete(int id)

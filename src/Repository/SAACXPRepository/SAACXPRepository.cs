@@ -20,7 +20,7 @@ namespace Repository.SAACXPRepository
 
         public async Task<List<SAACXPEntity>> GetDocuments(string codProv, string[]? tiposCxP, DateTime? from, DateTime? to, bool onlyWithBalance)
         {
-            IQueryable<SAACXPEntity> query = _context.SAACXP.Where(e => e.CodProv == codProv);
+            IQueryable<SAACXPEntity> query = Query<SAACXPEntity>().Where(e => e.CodProv == codProv);
 
             if (tiposCxP != null)
             {
@@ -47,22 +47,22 @@ namespace Repository.SAACXPRepository
 
         public async Task<List<SAACXPEntity>> GetByNroUnicos(IEnumerable<int> nroUnicos)
         {
-            return await _context.SAACXP.Where(e => nroUnicos.Contains(e.NroUnico)).ToListAsync();
+            return await Query<SAACXPEntity>().Where(e => nroUnicos.Contains(e.NroUnico)).ToListAsync();
         }
 
         public async Task<SAACXPEntity?> GetByNroUnico(int nroUnico)
         {
-            return await _context.SAACXP.FirstOrDefaultAsync(e => e.NroUnico == nroUnico);
+            return await Query<SAACXPEntity>().FirstOrDefaultAsync(e => e.NroUnico == nroUnico);
         }
 
         public async Task<SAACXPEntity?> GetByNumeroD(string codProv, string tipoCxP, string numeroD)
         {
-            return await _context.SAACXP.OrderByDescending(e => e.NroUnico).FirstOrDefaultAsync(e => e.CodProv == codProv && e.TipoCxP == tipoCxP && e.NumeroD == numeroD);
+            return await Query<SAACXPEntity>().OrderByDescending(e => e.NroUnico).FirstOrDefaultAsync(e => e.CodProv == codProv && e.TipoCxP == tipoCxP && e.NumeroD == numeroD);
         }
 
         public async Task<SAACXPEntity?> GetWithholding(string tipoCxP, string number)
         {
-            return await _context.SAACXP.FirstOrDefaultAsync(e => e.TipoCxP == tipoCxP && e.NumeroD == number);
+            return await Query<SAACXPEntity>().FirstOrDefaultAsync(e => e.TipoCxP == tipoCxP && e.NumeroD == number);
         }
 
         /// <summary>
@@ -75,7 +75,7 @@ namespace Repository.SAACXPRepository
 
         public async Task<List<SAPAGCXPEntity>> GetApplicationsTo(string codProv, string? tipoCxP, string? numeroD)
         {
-            IQueryable<SAPAGCXPEntity> query = _context.SAPAGCXP.Where(e => e.CodProv == codProv);
+            IQueryable<SAPAGCXPEntity> query = Query<SAPAGCXPEntity>().Where(e => e.CodProv == codProv);
 
             if (tipoCxP != null)
             {
@@ -87,12 +87,12 @@ namespace Repository.SAACXPRepository
 
         public async Task<List<SAPAGCXPEntity>> GetApplicationsOf(int nroPpal)
         {
-            return await _context.SAPAGCXP.Where(e => e.NroPpal == nroPpal).ToListAsync();
+            return await Query<SAPAGCXPEntity>().Where(e => e.NroPpal == nroPpal).ToListAsync();
         }
 
         public async Task<List<SAIPACXPEntity>> GetPaymentInstruments(IEnumerable<int> nroPpales)
         {
-            return await _context.SAIPACXP.Where(e => nroPpales.Contains(e.NroPpal)).OrderBy(e => e.FechaE).ToListAsync();
+            return await Query<SAIPACXPEntity>().Where(e => nroPpales.Contains(e.NroPpal)).OrderBy(e => e.FechaE).ToListAsync();
         }
 
         public async Task<SAPROVEntity> GetProvider(string codProv)
@@ -137,6 +137,7 @@ namespace Repository.SAACXPRepository
         /// </summary>
         public async Task ExecuteInTransaction(Func<Task> operation)
         {
+            _context.ChangeTracker.Clear();
             await using var transaction = await _context.Database.BeginTransactionAsync();
 
             try
@@ -148,9 +149,20 @@ namespace Repository.SAACXPRepository
             catch
             {
                 await transaction.RollbackAsync();
-                _context.ChangeTracker.Clear();
                 throw;
             }
+            finally
+            {
+                _context.ChangeTracker.Clear();
+            }
+        }
+
+        /// <summary>
+        /// Fuera de una transacción las consultas no se rastrean, para leer siempre lo que hay en la base de datos
+        /// </summary>
+        private IQueryable<T> Query<T>() where T : class
+        {
+            return _context.Database.CurrentTransaction == null ? _context.Set<T>().AsNoTracking() : _context.Set<T>();
         }
 
         #endregion

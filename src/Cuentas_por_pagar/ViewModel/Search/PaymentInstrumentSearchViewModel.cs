@@ -1,6 +1,5 @@
 #region Using Directives
 
-using Cuentas_por_pagar.Utilities;
 using Entities.SAINTEntities;
 using Services.SATARJService;
 using System.Collections.ObjectModel;
