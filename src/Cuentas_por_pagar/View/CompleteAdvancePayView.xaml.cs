@@ -75,7 +75,7 @@ namespace Cuentas_por_pagar.View
 
         private async void tbxCodCta_LostFocus(object sender, RoutedEventArgs e)
         {
-            tbxCodOper.GetBindingExpression(TextBox.TextProperty)?.UpdateSource();
+            tbxCodCta.GetBindingExpression(TextBox.TextProperty)?.UpdateSource();
             await _viewModel.SearchBankAccountByCodCta();
         }
 

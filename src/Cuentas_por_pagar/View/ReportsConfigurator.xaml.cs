@@ -62,6 +62,10 @@ namespace Cuentas_por_pagar.View
 
         private void btnPreviewReport_Click(object sender, RoutedEventArgs e)
         {
+            if (lvReports.SelectedItem is ReportEntity report)
+            {
+                _viewModel.PreviewReport(report.ID);
+            }
         }
 
         private void btnSelect_Click(object sender, RoutedEventArgs e)

@@ -127,6 +127,23 @@ namespace Cuentas_por_pagar.ViewModel
             LoadReports();
         }
 
+        public void PreviewReport(int reportID)
+        {
+            try
+            {
+                var report = new FastReport.Report();
+                report.FileName = Reports.FirstOrDefault((ReportEntity e) => e.ID == reportID).Name;
+                report.LoadFromString(Reports.FirstOrDefault((ReportEntity e) => e.ID == reportID).Report);
+                report.Dictionary.Connections[0].ConnectionString = _databaseService.GetConnectionString();
+                report.Prepare();
+                report.Show();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Error al cargar el reporte: " + ex.Message, "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
+
         public async System.Threading.Tasks.Task RemoveReport(int reportID)
         {
             var reportToDelete = Reports.FirstOrDefault((ReportEntity e) => e.ID == reportID);
