@@ -146,7 +146,7 @@ namespace Services.SAACXPService
         {
             try
             {
-                SAACXPEntity document = await _saacxpRepository.GetByNroUnico(nroUnico) ?? throw new InvalidOperationException($"No existe el documento {nroUnico}");
+                SAACXPEntity document = await GetDocument(nroUnico);
                 SAPROVEntity provider = await _saacxpRepository.GetProvider(document.CodProv);
                 List<SAPAGCXPEntity> applications = await _saacxpRepository.GetApplicationsTo(document.CodProv, document.TipoCxP, document.NumeroD);
                 List<SAIPACXPEntity> instruments = await _saacxpRepository.GetPaymentInstruments(applications.Select(e => e.NroPpal).Distinct().ToList());
@@ -217,7 +217,7 @@ namespace Services.SAACXPService
             {
                 await _saacxpRepository.ExecuteInTransaction(async () =>
                 {
-                    SAACXPEntity invoice = await _saacxpRepository.GetByNroUnico(document.NroUnico) ?? throw new InvalidOperationException($"No existe el documento {document.NroUnico}");
+                    SAACXPEntity invoice = await GetDocument(document.NroUnico);
                     SAPROVEntity provider = await _saacxpRepository.GetProvider(invoice.CodProv);
 
                     foreach (SAPAGCXPEntity application in await _saacxpRepository.GetApplicationsTo(invoice.CodProv, invoice.TipoCxP, invoice.NumeroD))
@@ -347,7 +347,7 @@ namespace Services.SAACXPService
 
                     foreach (CxCPayDetailedDto detail in payData.PaymentDetailed)
                     {
-                        await ApplyToDocument(note, detail.NroUnico, detail.AmountToPay, provider);
+                        ApplyToDocument(note, await GetDocument(detail.NroUnico), detail.AmountToPay, provider);
                     }
 
                     debitNote = note.NroUnico;
@@ -386,7 +386,7 @@ namespace Services.SAACXPService
 
                         foreach (CxCPayDetailedDto detail in payData.PaymentDetailed.Where(e => e.Subtotal > 0))
                         {
-                            await ApplyToDocument(paymentDocument, detail.NroUnico, detail.Subtotal, provider);
+                            ApplyToDocument(paymentDocument, await GetDocument(detail.NroUnico), detail.Subtotal, provider);
                         }
 
                         await AddPaymentInstruments(payData, paymentDocument, provider);
@@ -394,34 +394,39 @@ namespace Services.SAACXPService
                         payment = paymentDocument.NroUnico;
                     }
 
-                    if (payData.PaymentDetailed.Sum(e => e.IVAWithholdingAmount) > 0)
+                    decimal ivaWithholdingAmount = payData.PaymentDetailed.Sum(e => e.IVAWithholdingAmount);
+                    decimal islrWithholdingAmount = payData.PaymentDetailed.Sum(e => e.WithholdingAmount);
+
+                    if (ivaWithholdingAmount > 0)
                     {
-                        SAACXPEntity withholding = await AddWithholding(payData, provider, IVAWithholding, payData.IVAWithholdingNumber!, payData.IVAWithholdingDate, payData.PaymentDetailed.Sum(e => e.IVAWithholdingAmount));
+                        SAACXPEntity withholding = await AddWithholding(payData, provider, IVAWithholding, payData.IVAWithholdingNumber!, payData.IVAWithholdingDate, ivaWithholdingAmount);
 
                         foreach (CxCPayDetailedDto detail in payData.PaymentDetailed.Where(e => e.IVAWithholdingAmount > 0))
                         {
-                            SAPAGCXPEntity application = await ApplyToDocument(withholding, detail.NroUnico, detail.IVAWithholdingAmount, provider);
+                            SAACXPEntity invoice = await GetDocument(detail.NroUnico);
+                            SAPAGCXPEntity application = ApplyToDocument(withholding, invoice, detail.IVAWithholdingAmount, provider);
                             application.EsReten = 1;
                             application.RetenIVA = detail.IVAWithholdingAmount;
                             application.BaseImpo = detail.TaxBase;
                             application.TExento = detail.ExemptAmount;
-                            (await _saacxpRepository.GetByNroUnico(detail.NroUnico))!.RetenIVA += detail.IVAWithholdingAmount;
+                            invoice.RetenIVA += detail.IVAWithholdingAmount;
                         }
 
                         await _saacxpRepository.AdvanceCorrel("PrxRetenIVA", int.Parse(payData.IVAWithholdingNumber!.Substring(6)));
                     }
 
-                    if (payData.PaymentDetailed.Sum(e => e.WithholdingAmount) > 0)
+                    if (islrWithholdingAmount > 0)
                     {
-                        SAACXPEntity withholding = await AddWithholding(payData, provider, ISLRWithholding, payData.ISLRWithholdingNumber!, payData.ISLRWithholdingDate, payData.PaymentDetailed.Sum(e => e.WithholdingAmount));
+                        SAACXPEntity withholding = await AddWithholding(payData, provider, ISLRWithholding, payData.ISLRWithholdingNumber!, payData.ISLRWithholdingDate, islrWithholdingAmount);
 
                         foreach (CxCPayDetailedDto detail in payData.PaymentDetailed.Where(e => e.WithholdingAmount > 0))
                         {
+                            SAACXPEntity invoice = await GetDocument(detail.NroUnico);
                             ICollection<OperationWithholdingsDto> lines = detail.Withholdings ?? [new OperationWithholdingsDto { CodRete = string.Empty, Retencion = detail.WithholdingAmount }];
 
                             foreach (OperationWithholdingsDto line in lines)
                             {
-                                SAPAGCXPEntity application = await ApplyToDocument(withholding, detail.NroUnico, line.Retencion, provider);
+                                SAPAGCXPEntity application = ApplyToDocument(withholding, invoice, line.Retencion, provider);
                                 application.EsReten = 1;
                                 application.CodRete = line.CodRete;
                                 application.BaseReten = line.BaseReten;
@@ -603,17 +608,29 @@ namespace Services.SAACXPService
         }
 
         /// <summary>
-        /// Aplica el documento al documento NroUnico (SAPAGCXP), bajando su saldo y el del proveedor
+        /// Aplica el documento a target (SAPAGCXP), bajando su saldo y el del proveedor
         /// </summary>
-        private async Task<SAPAGCXPEntity> ApplyToDocument(SAACXPEntity applying, int nroUnico, decimal amount, SAPROVEntity provider)
+        private SAPAGCXPEntity ApplyToDocument(SAACXPEntity applying, SAACXPEntity target, decimal amount, SAPROVEntity provider)
         {
-            SAACXPEntity target = await _saacxpRepository.GetByNroUnico(nroUnico) ?? throw new InvalidOperationException($"No existe el documento {nroUnico}");
             SAPAGCXPEntity application = Link(applying, target, amount);
 
-            target.Saldo -= amount;
-            target.SaldoMEx = target.Factor == 0 ? 0 : target.Saldo / target.Factor;
+            ChangeBalance(target, -amount);
             provider.Saldo += target.TipoCxP == Advance || target.TipoCxP == CreditNote ? amount : -amount;
             return application;
+        }
+
+        private async Task<SAACXPEntity> GetDocument(int nroUnico)
+        {
+            return await _saacxpRepository.GetByNroUnico(nroUnico) ?? throw new InvalidOperationException($"No existe el documento {nroUnico}");
+        }
+
+        /// <summary>
+        /// Cambia el saldo del documento y su saldo en divisas a su tasa
+        /// </summary>
+        private static void ChangeBalance(SAACXPEntity document, decimal amount)
+        {
+            document.Saldo += amount;
+            document.SaldoMEx = document.Factor == 0 ? 0 : document.Saldo / document.Factor;
         }
 
         private SAPAGCXPEntity Link(SAACXPEntity applying, SAACXPEntity target, decimal amount)
@@ -679,7 +696,7 @@ namespace Services.SAACXPService
                 }
 
                 decimal taken = Math.Min(referentialAmount, advance.SaldoMEx);
-                await ApplyToDocument(payment, advance.NroUnico, taken == advance.SaldoMEx ? advance.Saldo : taken * advance.Factor, provider);
+                ApplyToDocument(payment, advance, taken == advance.SaldoMEx ? advance.Saldo : taken * advance.Factor, provider);
                 referentialAmount -= taken;
             }
         }
@@ -700,7 +717,7 @@ namespace Services.SAACXPService
 
             foreach (CxCPayDetailedDto detail in payData.PaymentDetailed.Where(e => e.ExchangeDifference != 0))
             {
-                Link(document, (await _saacxpRepository.GetByNroUnico(detail.NroUnico))!, Math.Abs(detail.ExchangeDifference));
+                Link(document, await GetDocument(detail.NroUnico), Math.Abs(detail.ExchangeDifference));
             }
 
             return document.NroUnico;
@@ -749,8 +766,7 @@ namespace Services.SAACXPService
 
                         if (target != null)
                         {
-                            target.Saldo += application.Monto;
-                            target.SaldoMEx = target.Factor == 0 ? 0 : target.Saldo / target.Factor;
+                            ChangeBalance(target, application.Monto);
 
                             if (tipoCxP == IVAWithholding)
                             {
