@@ -41,11 +41,18 @@ namespace Repository.DBContextFolder
         {
             if (!optionsBuilder.IsConfigured)
             {
-                string connectionString = File.Exists(ConnectionFilePath)
-                    ? new CryptographyUtility().Decrypt(File.ReadAllText(ConnectionFilePath))
-                    : string.Empty;
-                optionsBuilder.UseSqlServer(connectionString);
+                optionsBuilder.UseSqlServer(SavedConnectionString());
             }
+        }
+
+        /// <summary>
+        /// Cadena de conexión guardada (descifrada), o vacía si no se ha guardado ninguna
+        /// </summary>
+        public static string SavedConnectionString()
+        {
+            return File.Exists(ConnectionFilePath)
+                ? new CryptographyUtility().Decrypt(File.ReadAllText(ConnectionFilePath))
+                : string.Empty;
         }
 
         protected override void ConfigureConventions(ModelConfigurationBuilder configurationBuilder)

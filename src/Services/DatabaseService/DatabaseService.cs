@@ -21,12 +21,7 @@ namespace Services.DatabaseService
 
         public string GetConnectionString()
         {
-            if (!File.Exists(ApplicationDbContext.ConnectionFilePath))
-            {
-                return string.Empty;
-            }
-
-            return _cryptographyUtility.Decrypt(File.ReadAllText(ApplicationDbContext.ConnectionFilePath));
+            return ApplicationDbContext.SavedConnectionString();
         }
 
         public async Task<bool> TestDataBaseConnectionStringAsync(string connectionString)
