@@ -27,6 +27,8 @@ namespace Cuentas_por_pagar.NavigationService
         }
         public void NavigateToNewWindow(string viewName, object viewModel = null, bool closeCurrentWindow = true, bool showMaximized = false)
         {
+            Window currentWindow = Application.Current.MainWindow;
+
             // Resolver la nueva ventana a partir de su nombre
             Window newWindow = _scope.ResolveNamed<Window>(viewName);
 
@@ -35,9 +37,9 @@ namespace Cuentas_por_pagar.NavigationService
             newWindow.DataContext = dataContext;
 
             // Cerrar la ventana actual si se solicita
-            if (closeCurrentWindow && Application.Current.MainWindow != null)
+            if (closeCurrentWindow && currentWindow != null)
             {
-                Application.Current.MainWindow.Close();
+                currentWindow.Close();
             }
 
             // Establecer la nueva ventana como la MainWindow de la aplicación

@@ -12,6 +12,7 @@ namespace Cuentas_por_pagar.View
     public partial class LoginView : Window
     {
         public static bool InicioExitoso { get; set; }
+        private bool _isClosing;
         public LoginView()
         {
             InitializeComponent();
@@ -57,8 +58,15 @@ namespace Cuentas_por_pagar.View
             if (!IsVisible)
             {
                 InicioExitoso = true;
-                Close();
+                if (!_isClosing)
+                    Close();
             }
+        }
+
+        protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
+        {
+            base.OnClosing(e);
+            _isClosing = !e.Cancel;
         }
 
         private void tblVersionNotes_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

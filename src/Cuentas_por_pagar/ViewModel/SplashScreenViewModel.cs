@@ -1,5 +1,6 @@
 using Cuentas_por_pagar.NavigationService;
 using Services.DatabaseService;
+using System.Windows.Threading;
 
 namespace Cuentas_por_pagar.ViewModel
 {
@@ -21,6 +22,8 @@ namespace Cuentas_por_pagar.ViewModel
         /// </summary>
         private async void VerifyDatabaseConnection()
         {
+            await Dispatcher.Yield();
+
             bool connected = await _databaseService.TestDataBaseConnectionStringAsync(_databaseService.GetConnectionString());
 
             _navigationService.NavigateToNewWindow(connected ? "LoginView" : "ConnectionView");
