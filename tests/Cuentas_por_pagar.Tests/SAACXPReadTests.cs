@@ -1,9 +1,11 @@
 using Entities.APPDtos.CXC;
 using Entities.APPDtos.CXC.DocumentDetailed;
 using Entities.SAINTEntities;
+using Microsoft.EntityFrameworkCore.Diagnostics;
 using Repository.BankRepository;
 using Repository.SAACXPRepository;
 using Services.SAACXPService;
+using System.Data.Common;
 
 namespace Cuentas_por_pagar.Tests
 {
@@ -19,7 +21,7 @@ namespace Cuentas_por_pagar.Tests
 
         private SAACXPService NewService()
         {
-            return new SAACXPService(new SAACXPRepository(_database.NewContext(), new BankRepository()));
+            return new SAACXPService(new SAACXPRepository(_database.NewContext, new BankRepository()));
         }
 
         private SAACXPEntity Document(string tipoCxP, string numeroD, decimal monto, decimal saldo, DateTime fechaE)
@@ -61,6 +63,40 @@ namespace Cuentas_por_pagar.Tests
             var (advances, _, _) = await NewService().GetAdvancesPendingToTake("P1", _today.AddMonths(-3), DateTime.Now);
             Assert.Equal(["A-1", "N/C NC-1"], advances!.Select(e => e.Numero));
             Assert.Equal(3, (await NewService().GetAdvancesPendingToTake("P1", _today.AddMonths(-6), DateTime.Now)).Item1!.Count);
+        }
+
+        /// <summary>
+        /// Como en SQL Server, cada consulta tarda en responder: las cinco lecturas que inicia el menú principal al elegir
+        /// un proveedor corren a la vez sin esperarse
+        /// </summary>
+        private sealed class SlowServerInterceptor : DbCommandInterceptor
+        {
+            public override async ValueTask<InterceptionResult<DbDataReader>> ReaderExecutingAsync(DbCommand command, CommandEventData eventData, InterceptionResult<DbDataReader> result, CancellationToken cancellationToken = default)
+            {
+                await Task.Delay(25, cancellationToken);
+                return result;
+            }
+        }
+
+        [Fact]
+        public async Task J5_J7_TheFiveReadsOfASelectedProviderRunTogether()
+        {
+            _database.Seed(Document("10", "F-1", 1000, 1000, _today), Document("50", "A-1", 200, 200, _today),
+                Document("81", "20261200000001", 120, 0, _today), Document("20", "00000009", 30, 0, _today));
+            SlowServerInterceptor slowServer = new SlowServerInterceptor();
+            SAACXPService service = new SAACXPService(new SAACXPRepository(() => _database.NewContext(slowServer), new BankRepository()));
+
+            var accountState = service.GetAccountState("P1", _today.AddDays(-1), DateTime.Now);
+            var ivaWithholdings = service.GetIVAWithholdingsByCodProv("P1");
+            var islrWithholdings = service.GetISLRWithholdingsByCodProv("P1");
+            var pending = service.GetDocumentsPendingToPay("P1");
+            var advances = service.GetAdvancesPendingToTake("P1", _today.AddDays(-1), DateTime.Now);
+
+            Assert.Equal(4, (await accountState).Item1!.Count);
+            Assert.Equal("20261200000001", (await ivaWithholdings).Item1!.Single().WithholdingNumber);
+            Assert.Equal("00000009", (await islrWithholdings).Item1!.Single().WithholdingNumber);
+            Assert.Equal("F-1", (await pending).Item1!.Single().Numero);
+            Assert.Equal("A-1", (await advances).Item1!.Single().Numero);
         }
 
         [Fact]

@@ -24,7 +24,7 @@ namespace Cuentas_por_pagar.Tests
 
         private SAACXPService NewService()
         {
-            return new SAACXPService(new SAACXPRepository(_database.NewContext(), new BankRepository()));
+            return new SAACXPService(new SAACXPRepository(_database.NewContext, new BankRepository()));
         }
 
         private ApplicationDbContext Read()

@@ -1,18 +1,22 @@
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Diagnostics;
 using Repository.DBContextFolder;
 
 namespace Cuentas_por_pagar.Tests
 {
     /// <summary>
-    /// Base de datos de Saint en SQLite en memoria, creada desde el modelo de ApplicationDbContext
+    /// Base de datos de Saint en SQLite en memoria, creada desde el modelo de ApplicationDbContext;
+    /// cada contexto abre su propia conexión, como en SQL Server
     /// </summary>
     public sealed class SaintDatabase : IDisposable
     {
-        private readonly SqliteConnection _connection = new SqliteConnection("DataSource=:memory:");
+        private readonly string _connectionString = $"DataSource={Guid.NewGuid()};Mode=Memory;Cache=Shared";
+        private readonly SqliteConnection _connection;
 
         public SaintDatabase()
         {
+            _connection = new SqliteConnection(_connectionString);
             _connection.Open();
             using ApplicationDbContext context = NewContext();
             context.Database.EnsureCreated();
@@ -20,7 +24,12 @@ namespace Cuentas_por_pagar.Tests
 
         public ApplicationDbContext NewContext()
         {
-            return new ApplicationDbContext(new DbContextOptionsBuilder<ApplicationDbContext>().UseSqlite(_connection).Options);
+            return NewContext([]);
+        }
+
+        public ApplicationDbContext NewContext(params IInterceptor[] interceptors)
+        {
+            return new ApplicationDbContext(new DbContextOptionsBuilder<ApplicationDbContext>().UseSqlite(_connectionString).AddInterceptors(interceptors).Options);
         }
 
         public void Seed(params object[] entities)

@@ -26,7 +26,7 @@ namespace Cuentas_por_pagar.Tests
         {
             _database.Seed(Enumerable.Range(1, 35).Select(i => new SAPROVEntity { CodProv = $"P{i:D3}", Descrip = $"PROVEEDOR {i}", ID3 = $"J-{i}", Saldo = i % 2 }).ToArray());
             _database.Seed(new SAPROVEntity { CodProv = "X001", Descrip = "FERRETERIA", ID3 = "J-999" });
-            SAPROVService service = new SAPROVService(new SAPROVRepository(_database.NewContext()));
+            SAPROVService service = new SAPROVService(new SAPROVRepository(_database.NewContext));
 
             var (firstPage, firstFound, success, _) = await service.GetAllWithFilterAsync(null, false, 0, 30);
             Assert.True(success);
@@ -48,7 +48,7 @@ namespace Cuentas_por_pagar.Tests
         {
             _database.Seed(Enumerable.Range(1, 12).Select(i => new SATARJEntity { CodTarj = $"T{i:D2}", Descrip = i <= 11 ? $"TRANSFERENCIA {i}" : "EFECTIVO", TipoIns = (short)(i <= 11 ? 3 : 0), Activo = 1 }).ToArray());
             _database.Seed(new SATARJEntity { CodTarj = "T99", Descrip = "TRANSFERENCIA INACTIVA", TipoIns = 3, Activo = 0 });
-            SATARJService service = new SATARJService(new SATARJRepository(_database.NewContext()));
+            SATARJService service = new SATARJService(new SATARJRepository(_database.NewContext));
 
             var (page, found, success, _) = await service.SearchPaymentInstrumentsByFilter(null, 0, null);
             Assert.True(success);
@@ -66,7 +66,7 @@ namespace Cuentas_por_pagar.Tests
                 new SATAXESEntity { CodTaxs = "R02", Descrip = "FLETES", EsReten = 1, EsLibroI = 0, Activo = 1, MtoTax = 3 },
                 new SATAXESEntity { CodTaxs = "IVA", Descrip = "IVA", EsReten = 0, EsLibroI = 1, Activo = 1, MtoTax = 16 },
                 new SATAXESEntity { CodTaxs = "RIV", Descrip = "RETENCION IVA", EsReten = 1, EsLibroI = 1, Activo = 1, MtoTax = 75 });
-            SATAXESService service = new SATAXESService(new SATAXESRepository(_database.NewContext()));
+            SATAXESService service = new SATAXESService(new SATAXESRepository(_database.NewContext));
 
             Assert.Equal(["R01", "R02"], (await service.GetAllWithFilter(null, 0, 1)).Item1.Select(e => e.CodTaxs));
             Assert.Equal("R02", (await service.GetAllWithFilter("FLET", 0, 1)).Item1.Single().CodTaxs);

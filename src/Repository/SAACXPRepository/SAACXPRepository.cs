@@ -7,12 +7,14 @@ namespace Repository.SAACXPRepository
 {
     public class SAACXPRepository : ISAACXPRepository
     {
+        private readonly Func<ApplicationDbContext> _newContext;
         private readonly ApplicationDbContext _context;
         private readonly IBankRepository _bankRepository;
 
-        public SAACXPRepository(ApplicationDbContext context, IBankRepository bankRepository)
+        public SAACXPRepository(Func<ApplicationDbContext> newContext, IBankRepository bankRepository)
         {
-            _context = context;
+            _newContext = newContext;
+            _context = newContext();
             _bankRepository = bankRepository;
         }
 
@@ -20,49 +22,52 @@ namespace Repository.SAACXPRepository
 
         public async Task<List<SAACXPEntity>> GetDocuments(string codProv, string[]? tiposCxP, DateTime? from, DateTime? to, bool onlyWithBalance)
         {
-            IQueryable<SAACXPEntity> query = Query<SAACXPEntity>().Where(e => e.CodProv == codProv);
-
-            if (tiposCxP != null)
+            return await Read((IQueryable<SAACXPEntity> documents) =>
             {
-                query = query.Where(e => tiposCxP.Contains(e.TipoCxP));
-            }
+                IQueryable<SAACXPEntity> query = documents.Where(e => e.CodProv == codProv);
 
-            if (from.HasValue)
-            {
-                query = query.Where(e => e.FechaE >= from.Value);
-            }
+                if (tiposCxP != null)
+                {
+                    query = query.Where(e => tiposCxP.Contains(e.TipoCxP));
+                }
 
-            if (to.HasValue)
-            {
-                query = query.Where(e => e.FechaE <= to.Value);
-            }
+                if (from.HasValue)
+                {
+                    query = query.Where(e => e.FechaE >= from.Value);
+                }
 
-            if (onlyWithBalance)
-            {
-                query = query.Where(e => e.Saldo > 0);
-            }
+                if (to.HasValue)
+                {
+                    query = query.Where(e => e.FechaE <= to.Value);
+                }
 
-            return await query.OrderBy(e => e.FechaE).ThenBy(e => e.NroUnico).ToListAsync();
+                if (onlyWithBalance)
+                {
+                    query = query.Where(e => e.Saldo > 0);
+                }
+
+                return query.OrderBy(e => e.FechaE).ThenBy(e => e.NroUnico).ToListAsync();
+            });
         }
 
         public async Task<List<SAACXPEntity>> GetByNroUnicos(IEnumerable<int> nroUnicos)
         {
-            return await Query<SAACXPEntity>().Where(e => nroUnicos.Contains(e.NroUnico)).ToListAsync();
+            return await Read((IQueryable<SAACXPEntity> documents) => documents.Where(e => nroUnicos.Contains(e.NroUnico)).ToListAsync());
         }
 
         public async Task<SAACXPEntity?> GetByNroUnico(int nroUnico)
         {
-            return await Query<SAACXPEntity>().FirstOrDefaultAsync(e => e.NroUnico == nroUnico);
+            return await Read((IQueryable<SAACXPEntity> documents) => documents.FirstOrDefaultAsync(e => e.NroUnico == nroUnico));
         }
 
         public async Task<SAACXPEntity?> GetByNumeroD(string codProv, string tipoCxP, string numeroD)
         {
-            return await Query<SAACXPEntity>().OrderByDescending(e => e.NroUnico).FirstOrDefaultAsync(e => e.CodProv == codProv && e.TipoCxP == tipoCxP && e.NumeroD == numeroD);
+            return await Read((IQueryable<SAACXPEntity> documents) => documents.OrderByDescending(e => e.NroUnico).FirstOrDefaultAsync(e => e.CodProv == codProv && e.TipoCxP == tipoCxP && e.NumeroD == numeroD));
         }
 
         public async Task<SAACXPEntity?> GetWithholding(string tipoCxP, string number)
         {
-            return await Query<SAACXPEntity>().FirstOrDefaultAsync(e => e.TipoCxP == tipoCxP && e.NumeroD == number);
+            return await Read((IQueryable<SAACXPEntity> documents) => documents.FirstOrDefaultAsync(e => e.TipoCxP == tipoCxP && e.NumeroD == number));
         }
 
         /// <summary>
@@ -70,34 +75,38 @@ namespace Repository.SAACXPRepository
         /// </summary>
         public bool ExistsWithholdingNumber(string tipoCxP, string number)
         {
-            return _context.SAACXP.Any(e => e.TipoCxP == tipoCxP && e.NumeroD != null && e.NumeroD.EndsWith(number));
+            using ApplicationDbContext context = _newContext();
+            return context.SAACXP.Any(e => e.TipoCxP == tipoCxP && e.NumeroD != null && e.NumeroD.EndsWith(number));
         }
 
         public async Task<List<SAPAGCXPEntity>> GetApplicationsTo(string codProv, string? tipoCxP, string? numeroD)
         {
-            IQueryable<SAPAGCXPEntity> query = Query<SAPAGCXPEntity>().Where(e => e.CodProv == codProv);
-
-            if (tipoCxP != null)
+            return await Read((IQueryable<SAPAGCXPEntity> applications) =>
             {
-                query = query.Where(e => e.TipoCxP == tipoCxP && e.NumeroD == numeroD);
-            }
+                IQueryable<SAPAGCXPEntity> query = applications.Where(e => e.CodProv == codProv);
 
-            return await query.OrderBy(e => e.FechaE).ThenBy(e => e.NroUnico).ToListAsync();
+                if (tipoCxP != null)
+                {
+                    query = query.Where(e => e.TipoCxP == tipoCxP && e.NumeroD == numeroD);
+                }
+
+                return query.OrderBy(e => e.FechaE).ThenBy(e => e.NroUnico).ToListAsync();
+            });
         }
 
         public async Task<List<SAPAGCXPEntity>> GetApplicationsOf(int nroPpal)
         {
-            return await Query<SAPAGCXPEntity>().Where(e => e.NroPpal == nroPpal).ToListAsync();
+            return await Read((IQueryable<SAPAGCXPEntity> applications) => applications.Where(e => e.NroPpal == nroPpal).ToListAsync());
         }
 
         public async Task<List<SAIPACXPEntity>> GetPaymentInstruments(IEnumerable<int> nroPpales)
         {
-            return await Query<SAIPACXPEntity>().Where(e => nroPpales.Contains(e.NroPpal)).OrderBy(e => e.FechaE).ToListAsync();
+            return await Read((IQueryable<SAIPACXPEntity> instruments) => instruments.Where(e => nroPpales.Contains(e.NroPpal)).OrderBy(e => e.FechaE).ToListAsync());
         }
 
         public async Task<SAPROVEntity> GetProvider(string codProv)
         {
-            return await _context.SAPROV.SingleAsync(e => e.CodProv == codProv);
+            return await Read((IQueryable<SAPROVEntity> providers) => providers.SingleAsync(e => e.CodProv == codProv));
         }
 
         #endregion
@@ -158,11 +167,18 @@ namespace Repository.SAACXPRepository
         }
 
         /// <summary>
-        /// Fuera de una transacción las consultas no se rastrean, para leer siempre lo que hay en la base de datos
+        /// Dentro de una transacción se lee en su contexto; fuera de ella cada consulta usa un contexto propio y sin rastreo,
+        /// para leer siempre lo que hay en la base de datos y para que las lecturas que una pantalla inicia a la vez no compartan el contexto
         /// </summary>
-        private IQueryable<T> Query<T>() where T : class
+        private async Task<TResult> Read<T, TResult>(Func<IQueryable<T>, Task<TResult>> read) where T : class
         {
-            return _context.Database.CurrentTransaction == null ? _context.Set<T>().AsNoTracking() : _context.Set<T>();
+            if (_context.Database.CurrentTransaction != null)
+            {
+                return await read(_context.Set<T>());
+            }
+
+            await using ApplicationDbContext context = _newContext();
+            return await read(context.Set<T>().AsNoTracking());
         }
 
         #endregion

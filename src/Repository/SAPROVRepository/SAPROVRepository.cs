@@ -6,16 +6,17 @@ namespace Repository.SAPROVRepository
 {
     public class SAPROVRepository : ISAPROVRepository
     {
-        private readonly ApplicationDbContext _context;
+        private readonly Func<ApplicationDbContext> _newContext;
 
-        public SAPROVRepository(ApplicationDbContext context)
+        public SAPROVRepository(Func<ApplicationDbContext> newContext)
         {
-            _context = context;
+            _newContext = newContext;
         }
 
         public async Task<(List<SAPROVEntity> providers, int total)> GetAllWithFilterAsync(string? filter, bool onlyWithBalance, int skip, int take)
         {
-            IQueryable<SAPROVEntity> query = _context.SAPROV.AsNoTracking();
+            await using ApplicationDbContext context = _newContext();
+            IQueryable<SAPROVEntity> query = context.SAPROV.AsNoTracking();
 
             if (!string.IsNullOrWhiteSpace(filter))
             {

@@ -6,16 +6,17 @@ namespace Repository.SATARJRepository
 {
     public class SATARJRepository : ISATARJRepository
     {
-        private readonly ApplicationDbContext _context;
+        private readonly Func<ApplicationDbContext> _newContext;
 
-        public SATARJRepository(ApplicationDbContext context)
+        public SATARJRepository(Func<ApplicationDbContext> newContext)
         {
-            _context = context;
+            _newContext = newContext;
         }
 
         public async Task<(List<SATARJEntity> paymentInstruments, int total)> SearchByFilter(string? filter, int skip, int take, int? tipoIns)
         {
-            IQueryable<SATARJEntity> query = _context.SATARJ.AsNoTracking().Where(e => e.Activo == 1);
+            await using ApplicationDbContext context = _newContext();
+            IQueryable<SATARJEntity> query = context.SATARJ.AsNoTracking().Where(e => e.Activo == 1);
 
             if (!string.IsNullOrWhiteSpace(filter))
             {

@@ -6,16 +6,17 @@ namespace Repository.SATAXESRepository
 {
     public class SATAXESRepository : ISATAXESRepository
     {
-        private readonly ApplicationDbContext _context;
+        private readonly Func<ApplicationDbContext> _newContext;
 
-        public SATAXESRepository(ApplicationDbContext context)
+        public SATAXESRepository(Func<ApplicationDbContext> newContext)
         {
-            _context = context;
+            _newContext = newContext;
         }
 
         public async Task<List<SATAXESEntity>> GetAllWithFilter(string? filter, int esLibroI, int esReten)
         {
-            IQueryable<SATAXESEntity> query = _context.SATAXES.AsNoTracking().Where(e => e.EsLibroI == esLibroI && e.EsReten == esReten && e.Activo == 1);
+            await using ApplicationDbContext context = _newContext();
+            IQueryable<SATAXESEntity> query = context.SATAXES.AsNoTracking().Where(e => e.EsLibroI == esLibroI && e.EsReten == esReten && e.Activo == 1);
 
             if (!string.IsNullOrWhiteSpace(filter))
             {
