@@ -36,12 +36,13 @@ namespace Cuentas_por_pagar.Tests
         }
 
         [Fact]
-        public void PaymentInstrumentReferentialAmountNeverPassesItsMaximum()
+        public void PaymentInstrumentAmountNeverPassesItsReferentialMaximum()
         {
-            OperationPaymentInstrumentDto instrument = new OperationPaymentInstrumentDto { Amount = 500, ExchangeRate = 10, MaxReferentialAmount = 100 };
+            OperationPaymentInstrumentDto instrument = new OperationPaymentInstrumentDto { ExchangeRate = 10, MaxReferentialAmount = 100, Amount = 500 };
             Assert.Equal(50, instrument.ReferentialAmount);
 
             instrument.Amount = 5000;
+            Assert.Equal(1000, instrument.Amount);
             Assert.Equal(100, instrument.ReferentialAmount);
         }
 
@@ -59,6 +60,10 @@ namespace Cuentas_por_pagar.Tests
             Assert.Equal(500, invoice.MontoAbonado);
             Assert.Equal(120, invoice.RetencionIVA);
             Assert.Equal(540, invoice.SaldoPendiente);
+
+            invoice.MontoAbonado = 2000;
+            Assert.Equal(1040, invoice.MontoAbonado);
+            Assert.Equal(0, invoice.SaldoPendiente);
         }
 
         [Fact]

@@ -48,7 +48,7 @@ namespace Cuentas_por_pagar.Tests
 
         private static OperationPaymentInstrumentDto Transfer(decimal amount, decimal rate = 10)
         {
-            return new OperationPaymentInstrumentDto { CodTarj = "TRF", TipoIns = 3, Refere = "123456", Amount = amount, ExchangeRate = rate, MaxReferentialAmount = 10000000 };
+            return new OperationPaymentInstrumentDto { CodTarj = "TRF", TipoIns = 3, Refere = "123456", ExchangeRate = rate, MaxReferentialAmount = 10000000, Amount = amount };
         }
 
         [Fact]
@@ -164,7 +164,7 @@ namespace Cuentas_por_pagar.Tests
             SAACXPEntity oldest = new SAACXPEntity { CodProv = "P1", TipoCxP = "50", NumeroD = "A-1", Monto = 200, Saldo = 200, SaldoMEx = 20, Factor = 10, FechaE = _today.AddDays(-5) };
             SAACXPEntity newest = new SAACXPEntity { CodProv = "P1", TipoCxP = "30", NumeroD = "NC-1", Monto = 240, Saldo = 240, SaldoMEx = 20, Factor = 12, FechaE = _today.AddDays(-1) };
             _database.Seed(oldest, newest);
-            OperationPaymentInstrumentDto advances = new OperationPaymentInstrumentDto { CodTarj = "ANT", TipoIns = 6, Amount = 300, ExchangeRate = 10, MaxReferentialAmount = 40 };
+            OperationPaymentInstrumentDto advances = new OperationPaymentInstrumentDto { CodTarj = "ANT", TipoIns = 6, ExchangeRate = 10, MaxReferentialAmount = 40, Amount = 300 };
 
             var (_, _, _, success, _) = await NewService().RegisterDocumentsPay(Pay(300, 10, advances), null);
 

@@ -48,7 +48,7 @@ namespace Entities.APPDtos.CXC
             get => Show(_montoAbonado);
             set
             {
-                _montoAbonado = ToBs(value);
+                _montoAbonado = Math.Min(ToBs(value), _saldo - _retenciones - _retencionIVA);
                 OnPropertyChanged(nameof(MontoAbonado));
                 OnPropertyChanged(nameof(SaldoPendiente));
             }

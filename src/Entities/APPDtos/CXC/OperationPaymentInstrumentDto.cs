@@ -2,6 +2,8 @@ namespace Entities.APPDtos.CXC
 {
     public class OperationPaymentInstrumentDto
     {
+        private decimal _amount;
+
         public string CodTarj { get; set; } = default!;
         public int TipoIns { get; set; }
         public string? Descrip { get; set; }
@@ -11,8 +13,8 @@ namespace Entities.APPDtos.CXC
         public decimal OriginalExchangeRate { get; set; }
         public decimal ExchangeRate { get; set; }
         public decimal MaxReferentialAmount { get; set; }
-        public decimal Amount { get; set; }
+        public decimal Amount { get => _amount; set => _amount = Math.Min(value, MaxReferentialAmount * ExchangeRate); }
 
-        public decimal ReferentialAmount => Math.Min(Amount / ExchangeRate, MaxReferentialAmount);
+        public decimal ReferentialAmount => Amount / ExchangeRate;
     }
 }
