@@ -140,6 +140,7 @@ namespace Cuentas_por_pagar.Tests
             SAACXPEntity invoice = Document("10", "F-1", 1160, 1000, _today);
             invoice.BaseImpo = 1000;
             invoice.MtoTax = 160;
+            invoice.CodOper = "COMPRA";
             SAACXPEntity payment = Document("41", "PAG-1", 160, 0, _today);
             _database.Seed(invoice, payment);
             _database.Seed(new SAIPACXPEntity { NroPpal = payment.NroUnico, CodTarj = "TRF", Monto = 160, FechaE = _today },
@@ -155,11 +156,14 @@ namespace Cuentas_por_pagar.Tests
             document.NumeroD = "F-1A";
             document.TGravable = 2000;
             document.MtoTax = 320;
+            document.RepresentateProveedor = "PEDRO";
             Assert.True((await NewService().UpdateInvoice(document)).Item1);
 
             DocumentDetailedDto updated = (await NewService().GetInvoicesDetail(invoice.NroUnico)).Item1;
             Assert.Equal("F-1A", updated.NumeroD);
             Assert.Equal(320, updated.MtoTax);
+            Assert.Equal("COMPRA", updated.CodOper);
+            Assert.Equal("PEDRO", updated.RepresentateProveedor);
             Assert.Single(updated.PaymentInstruments);
             Assert.Equal(2160, _database.NewContext().SAACXP.Single(e => e.NroUnico == invoice.NroUnico).Saldo);
             Assert.Equal(2660, _database.NewContext().SAPROV.Single().Saldo);

@@ -363,6 +363,7 @@ namespace Cuentas_por_pagar.ViewModel
                 }
 
                 Clear();
+                CloseWindow?.Invoke();
             }
             else
             {

@@ -587,7 +587,7 @@ namespace Cuentas_por_pagar.ViewModel
         {
             if (!string.IsNullOrEmpty(OperationCode))
             {
-                var (operationType, finished, msg) = await _saoperService.GetByCodOper(target: 9, transactionType: 1, OperationCode);
+                var (operationType, finished, msg) = await _saoperService.GetByCodOper(target: 10, transactionType: 1, OperationCode);
                 if (finished)
                 {
                     if (operationType is not null)

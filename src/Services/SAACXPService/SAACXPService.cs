@@ -227,6 +227,7 @@ namespace Services.SAACXPService
 
                     decimal difference = document.TExento + document.TGravable + document.MtoTax - invoice.Monto;
                     provider.Saldo += difference;
+                    provider.Represent = document.RepresentateProveedor;
                     invoice.Saldo += difference;
                     invoice.Monto += difference;
                     invoice.MontoNeto = document.TExento + document.TGravable;
