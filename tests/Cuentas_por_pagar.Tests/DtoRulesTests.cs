@@ -18,6 +18,10 @@ namespace Cuentas_por_pagar.Tests
             detail.ApplyExchangeDifference = false;
             Assert.Equal(0, detail.ExchangeDifference);
             Assert.Equal(900, detail.TotalAmountToPay);
+
+            CxCPayDetailedDto withoutRate = new CxCPayDetailedDto { AmountToPay = 500, OriginalExchangeRate = 0, ActualExchangeRate = 12, ApplyExchangeDifference = true };
+            Assert.Equal(0, withoutRate.ReferentialSubtotal);
+            Assert.Equal(500, withoutRate.TotalAmountToPay);
         }
 
         [Fact]
@@ -64,6 +68,10 @@ namespace Cuentas_por_pagar.Tests
             invoice.MontoAbonado = 2000;
             Assert.Equal(1040, invoice.MontoAbonado);
             Assert.Equal(0, invoice.SaldoPendiente);
+
+            InvoicesToPayDto withoutFactor = new InvoicesToPayDto { Factor = 0, Saldo = 1160, MtoTax = 160, MontoAbonado = 100 };
+            Assert.Equal(1160, withoutFactor.Saldo);
+            Assert.Equal(1060, withoutFactor.SaldoPendiente);
         }
 
         [Fact]

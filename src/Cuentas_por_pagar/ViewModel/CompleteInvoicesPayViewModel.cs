@@ -137,7 +137,7 @@ namespace Cuentas_por_pagar.ViewModel
         public decimal ReferentialIVAWithholdingAmount { get => InvoicesToPay.Sum(e => e.ReferentialIVAWithholdingAmount); }
         public decimal Subtotal { get => InvoicesToPay.Sum(e => e.Subtotal); }
         public decimal ReferentialSubtotal { get => InvoicesToPay.Sum(e => e.ReferentialSubtotal); }
-        public decimal ExchangeRate { get => AmountToPay / ReferentialAmountToPay; }
+        public decimal ExchangeRate { get => ReferentialAmountToPay != 0 ? AmountToPay / ReferentialAmountToPay : ActualExchangeRate; }
         public decimal ExchangeDifference { get => InvoicesToPay.Sum(e => e.ExchangeDifference); }
         public decimal ActualExchangeRate
         {

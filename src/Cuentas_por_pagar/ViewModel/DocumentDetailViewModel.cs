@@ -172,7 +172,7 @@ namespace Cuentas_por_pagar.ViewModel
 
         public decimal RefSubtotal
         {
-            get { return _subtotal / ExchangeRate; }
+            get { return ExchangeRate != 0 ? _subtotal / ExchangeRate : 0; }
             set { Subtotal = ExchangeRate * value; }
         }
 
@@ -196,7 +196,7 @@ namespace Cuentas_por_pagar.ViewModel
 
         public decimal RefFirstDiscount
         {
-            get { return _firstDiscount / ExchangeRate; }
+            get { return ExchangeRate != 0 ? _firstDiscount / ExchangeRate : 0; }
             set { FirstDiscount = ExchangeRate * value; }
         }
 
@@ -220,7 +220,7 @@ namespace Cuentas_por_pagar.ViewModel
 
         public decimal RefSecondDiscount
         {
-            get { return _secondDiscount / ExchangeRate; }
+            get { return ExchangeRate != 0 ? _secondDiscount / ExchangeRate : 0; }
             set { SecondDiscount = ExchangeRate * value; }
         }
 
@@ -244,7 +244,7 @@ namespace Cuentas_por_pagar.ViewModel
 
         public decimal RefFreight
         {
-            get { return _freight / ExchangeRate; }
+            get { return ExchangeRate != 0 ? _freight / ExchangeRate : 0; }
             set { Freight = ExchangeRate * value; }
         }
 
@@ -255,7 +255,7 @@ namespace Cuentas_por_pagar.ViewModel
 
         public decimal RefNetTotal
         {
-            get { return NetTotal / ExchangeRate; }
+            get { return ExchangeRate != 0 ? NetTotal / ExchangeRate : 0; }
         }
 
         private decimal _exemptAmount;
@@ -287,7 +287,7 @@ namespace Cuentas_por_pagar.ViewModel
 
         public decimal RefExemptAmount
         {
-            get { return _exemptAmount / ExchangeRate; }
+            get { return ExchangeRate != 0 ? _exemptAmount / ExchangeRate : 0; }
             set { ExemptAmount = ExchangeRate * value; }
         }
 
@@ -321,7 +321,7 @@ namespace Cuentas_por_pagar.ViewModel
 
         public decimal RefTaxableAmount
         {
-            get { return TaxableAmount / ExchangeRate; }
+            get { return ExchangeRate != 0 ? TaxableAmount / ExchangeRate : 0; }
             set { TaxableAmount = ExchangeRate * value; }
         }
 
@@ -344,7 +344,7 @@ namespace Cuentas_por_pagar.ViewModel
 
         public decimal RefTaxAmount 
         {
-            get { return _taxAmount / ExchangeRate; }
+            get { return ExchangeRate != 0 ? _taxAmount / ExchangeRate : 0; }
             set { TaxAmount = ExchangeRate * value; }
         }
 
@@ -371,7 +371,7 @@ namespace Cuentas_por_pagar.ViewModel
 
         public decimal RefTotalAmount
         {
-            get { return TotalAmount / ExchangeRate; }
+            get { return ExchangeRate != 0 ? TotalAmount / ExchangeRate : 0; }
         }
 
         //Detalles

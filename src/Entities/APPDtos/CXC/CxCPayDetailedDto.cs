@@ -16,12 +16,12 @@ namespace Entities.APPDtos.CXC
         public bool ApplyExchangeDifference { get; set; }
         public ICollection<OperationWithholdingsDto>? Withholdings { get; set; }
 
-        public decimal ReferentialAmountToPay => AmountToPay / OriginalExchangeRate;
-        public decimal ReferentialWithholdingAmount => WithholdingAmount / OriginalExchangeRate;
-        public decimal ReferentialIVAWithholdingAmount => IVAWithholdingAmount / OriginalExchangeRate;
+        public decimal ReferentialAmountToPay => OriginalExchangeRate != 0 ? AmountToPay / OriginalExchangeRate : 0;
+        public decimal ReferentialWithholdingAmount => OriginalExchangeRate != 0 ? WithholdingAmount / OriginalExchangeRate : 0;
+        public decimal ReferentialIVAWithholdingAmount => OriginalExchangeRate != 0 ? IVAWithholdingAmount / OriginalExchangeRate : 0;
         public decimal Subtotal => AmountToPay - WithholdingAmount - IVAWithholdingAmount;
-        public decimal ReferentialSubtotal => Subtotal / OriginalExchangeRate;
-        public decimal ExchangeDifference => ApplyExchangeDifference ? ReferentialSubtotal * ActualExchangeRate - Subtotal : 0;
+        public decimal ReferentialSubtotal => OriginalExchangeRate != 0 ? Subtotal / OriginalExchangeRate : 0;
+        public decimal ExchangeDifference => ApplyExchangeDifference && OriginalExchangeRate != 0 ? ReferentialSubtotal * ActualExchangeRate - Subtotal : 0;
         public decimal TotalAmountToPay => Subtotal + ExchangeDifference;
     }
 }
