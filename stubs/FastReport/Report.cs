@@ -12,7 +12,7 @@ namespace FastReport
         Vb
     }
 
-    public class Report
+    public class Report : IDisposable
     {
         private XElement _definition = new XElement("Report");
         private readonly Dictionary<string, object?> _parameters = new Dictionary<string, object?>();
@@ -67,6 +67,13 @@ namespace FastReport
 
         public void Design()
         {
+        }
+
+        public void Dispose()
+        {
+            Pages.Clear();
+            Dictionary.Connections.Clear();
+            _parameters.Clear();
         }
     }
 

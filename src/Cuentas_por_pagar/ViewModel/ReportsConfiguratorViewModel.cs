@@ -87,7 +87,7 @@ namespace Cuentas_por_pagar.ViewModel
 
         public void NewReport()
         {
-            var report = new FastReport.Report();
+            using var report = new FastReport.Report();
             var connection = new FastReport.Data.MsSqlDataConnection()
             {
                 ConnectionString = _databaseService.GetConnectionString(),
@@ -103,7 +103,7 @@ namespace Cuentas_por_pagar.ViewModel
 
         public void EditReport(int reportID)
         {
-            var report = new FastReport.Report();
+            using var report = new FastReport.Report();
             report.FileName = Reports.FirstOrDefault((ReportEntity e) => e.ID == reportID).Name;
 
             report.LoadFromString(Reports.FirstOrDefault((ReportEntity e) => e.ID == reportID).Report);
@@ -131,7 +131,7 @@ namespace Cuentas_por_pagar.ViewModel
         {
             try
             {
-                var report = new FastReport.Report();
+                using var report = new FastReport.Report();
                 report.FileName = Reports.FirstOrDefault((ReportEntity e) => e.ID == reportID).Name;
                 report.LoadFromString(Reports.FirstOrDefault((ReportEntity e) => e.ID == reportID).Report);
                 report.Dictionary.Connections[0].ConnectionString = _databaseService.GetConnectionString();
