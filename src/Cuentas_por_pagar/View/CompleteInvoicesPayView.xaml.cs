@@ -203,15 +203,18 @@ namespace Cuentas_por_pagar.View
 
         private void tbxIVAWithholdingNumber_GotFocus(object sender, RoutedEventArgs e)
         {
-            tbxIVAWithholdingNumber.Text = tbxIVAWithholdingNumber.Text.Substring(6, tbxIVAWithholdingNumber.Text.Length - 6);
-            tbxIVAWithholdingNumber.Text = int.Parse(tbxIVAWithholdingNumber.Text).ToString();
+            if (tbxIVAWithholdingNumber.Text.Length >= 6)
+                tbxIVAWithholdingNumber.Text = tbxIVAWithholdingNumber.Text.Substring(6, tbxIVAWithholdingNumber.Text.Length - 6);
+            if (int.TryParse(tbxIVAWithholdingNumber.Text, out int ivaWithholdingNumber))
+                tbxIVAWithholdingNumber.Text = ivaWithholdingNumber.ToString();
 
             TextBox_GotFocus(sender, e);
         }
 
         private void tbxISLRWithholdingNumber_GotFocus(object sender, RoutedEventArgs e)
         {
-            tbxISLRWithholdingNumber.Text = int.Parse(tbxISLRWithholdingNumber.Text).ToString();
+            if (int.TryParse(tbxISLRWithholdingNumber.Text, out int islrWithholdingNumber))
+                tbxISLRWithholdingNumber.Text = islrWithholdingNumber.ToString();
 
             TextBox_GotFocus(sender, e);
         }

@@ -57,7 +57,7 @@ namespace Cuentas_por_pagar.View
         {
             if (!IsVisible)
             {
-                InicioExitoso = true;
+                InicioExitoso = !_isClosing || Application.Current.Windows.Count > 1;
                 if (!_isClosing)
                     Close();
             }

@@ -90,7 +90,7 @@ namespace Cuentas_por_pagar.View
 
         private void TextBox_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Enter)
+            if (e.Key == Key.Enter && dgDocuments.Items.Count > 0)
             {
                 dgDocuments.Focus();
                 dgDocuments.SelectedIndex = 0;

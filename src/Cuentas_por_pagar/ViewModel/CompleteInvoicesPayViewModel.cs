@@ -456,6 +456,10 @@ namespace Cuentas_por_pagar.ViewModel
                     CodCta = cxpConfigurator.CodCta;
                 }
             }
+            else
+            {
+                System.Windows.Forms.MessageBox.Show("Error al cargar la configuración: " + timeCalendarErrorMessage, "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
 
             IVAWithholdingNumber = await _sacorrelsisService.GetCurrentCorrel("PrxRetenIVA");
             _ivaWithholdingNumberLength = IVAWithholdingNumber.Length - 6;
@@ -610,16 +614,16 @@ namespace Cuentas_por_pagar.ViewModel
             {
                 System.Windows.Forms.MessageBox.Show("Pago registrado!", "Operación completada", MessageBoxButtons.OK, MessageBoxIcon.Information);
 
-                Report reportMaster = new Report();
+                using Report reportMaster = new Report();
                 reportMaster.Prepare();
                 List<(string reportName, bool printReport, int tag)> reportsToPrint = new List<(string reportName, bool printReport, int tag)>
                 {
                     ("Comprobante_RetIVA", IVAWithholdingAmount > decimal.Zero, 0),
                     ("Comprobante_RetISLR", WithholdingAmount > decimal.Zero, 1),
                     ("CXP_Comprobante_PAG", PrintVoucher, 2),
-                    ("CXP_Comprobante_NC", PrintVoucher && exchangeRateOperationNroUnico != null && payData.ExchangeDifference > decimal.Zero, 3),
-                    ("CXP_Comprobante_ND", PrintVoucher && exchangeRateOperationNroUnico != null && payData.ExchangeDifference < decimal.Zero, 4),
-                    ("CXP_Comprobante_NC", PrintVoucher && excessPaymentOperationNroUnico != null, 5),
+                    ("CXP_Comprobante_NC", PrintVoucher && PrintExchangeRateDifferential && exchangeRateOperationNroUnico != null && payData.ExchangeDifference > decimal.Zero, 3),
+                    ("CXP_Comprobante_ND", PrintVoucher && PrintExchangeRateDifferential && exchangeRateOperationNroUnico != null && payData.ExchangeDifference < decimal.Zero, 4),
+                    ("CXP_Comprobante_NC", PrintVoucher && PrintAdvancedPayment && excessPaymentOperationNroUnico != null, 5),
                 };
                 foreach (var report in reportsToPrint.Where(e => e.printReport).ToList())
                 {
@@ -749,7 +753,7 @@ namespace Cuentas_por_pagar.ViewModel
                     else
                     {
                         CodOper = string.Empty;
-                        OperationType = new SAOPEREntity();
+                        OperationType = null;
                     }
                 }
                 else 
@@ -759,7 +763,7 @@ namespace Cuentas_por_pagar.ViewModel
             }
             else
             {
-                OperationType = new SAOPEREntity();
+                OperationType = null;
             }
         }
         public async Task SearchBankAccountByCodCta()

@@ -1,3 +1,4 @@
+using Microsoft.Data.SqlClient;
 using Services.DatabaseService;
 using Services;
 using System.Diagnostics;
@@ -155,12 +156,15 @@ namespace Cuentas_por_pagar.ViewModel
 
         private void BuildConnectionString()
         {
-            ConnectionString = $"Data Source={ServerName};" +
-                              $"Initial Catalog={Database};" +
-                              $"Persist Security Info=True;" +          
-                              $"User ID={Username};" +
-                              $"TrustServerCertificate=True;" +
-                              $"Password={Password};";
+            ConnectionString = new SqlConnectionStringBuilder
+            {
+                DataSource = ServerName ?? string.Empty,
+                InitialCatalog = Database ?? string.Empty,
+                PersistSecurityInfo = true,
+                UserID = Username ?? string.Empty,
+                TrustServerCertificate = true,
+                Password = Password ?? string.Empty
+            }.ConnectionString;
 
         }
         #endregion

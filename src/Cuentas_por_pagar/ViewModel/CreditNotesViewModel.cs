@@ -102,6 +102,7 @@ namespace Cuentas_por_pagar.ViewModel
             get => _documentDate;
             set { _documentDate = value;
                 OnPropertyChanged(nameof(DocumentDate));
+                OnPropertyChanged(nameof(ExpirationDate));
             }
         }
 

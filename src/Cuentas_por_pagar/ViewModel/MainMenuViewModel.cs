@@ -62,6 +62,7 @@ namespace Cuentas_por_pagar.ViewModel
             set
             {
                 _filter = value;
+                _currentPageIndex = 0;
                 SearchProviders();
                 OnPropertyChanged("Filter");
             }
@@ -503,7 +504,7 @@ namespace Cuentas_por_pagar.ViewModel
 
         private bool CanExecuteNextPageCommand(object obj)
         {
-            return _recordsFound > 30;
+            return _recordsFound > (_currentPageIndex + 1) * 30;
         }
 
         private bool CanExecutePreviousPageCommand(object obj)

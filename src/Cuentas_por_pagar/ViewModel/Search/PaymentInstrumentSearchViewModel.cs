@@ -57,6 +57,8 @@ namespace Cuentas_por_pagar.ViewModel.Search
                 _selectedPaymentTypeIndex = value;
                 OnPropertyChanged(nameof(SelectedPaymentTypeIndex));
 
+                _currentPageIndex = 0;
+
                 _ = SearchPaymentInstrumentsByFilter();
             }
         }
