@@ -168,10 +168,10 @@ namespace Cuentas_por_pagar.ViewModel
                     NumeroD = i.NumeroD.Substring(4, i.NumeroD.Length - 4),
                     ExemptAmount = i.TExento,
                     TaxBase = i.BaseImpo,
-                    DocumentAmount = (i.MostrarEnDivisas && i.Factor != 0 ? (i.Saldo * i.Factor) : i.Saldo),
-                    AmountToPay = (i.MostrarEnDivisas && i.Factor != 0 ? ((i.MontoAbonado + i.Retenciones + i.RetencionIVA) * i.Factor) : (i.MontoAbonado + i.Retenciones + i.RetencionIVA)),
-                    WithholdingAmount = (i.MostrarEnDivisas && i.Factor != 0 ? (i.Retenciones * i.Factor) : i.Retenciones),
-                    IVAWithholdingAmount = (i.MostrarEnDivisas && i.Factor != 0 ? (i.RetencionIVA * i.Factor) : i.RetencionIVA),
+                    DocumentAmount = i.ToBs(i.Saldo),
+                    AmountToPay = i.ToBs(i.MontoAbonado + i.Retenciones + i.RetencionIVA),
+                    WithholdingAmount = i.ToBs(i.Retenciones),
+                    IVAWithholdingAmount = i.ToBs(i.RetencionIVA),
                     OriginalExchangeRate = i.Factor,
                     ActualExchangeRate = actualExchangedRate,
                     ApplyExchangeDifference = true,
@@ -262,7 +262,7 @@ namespace Cuentas_por_pagar.ViewModel
                 WithholdingViewModel vm = _scope.ResolveNamed<WithholdingViewModel>("WithholdingViewModel");
                 vm.Withholdings = new ObservableCollection<OperationWithholdingsDto>(invoice.Withholdings ?? new List<OperationWithholdingsDto>());
                 vm.TaxBase = invoice.BaseImpoServicios;
-                vm.MaxAmount = invoice.MostrarEnDivisas && invoice.Factor != 0 ? ((invoice.SaldoPendiente + invoice.Retenciones) * invoice.Factor) : (invoice.SaldoPendiente + invoice.Retenciones); 
+                vm.MaxAmount = invoice.ToBs(invoice.SaldoPendiente + invoice.Retenciones);
 
                 var result = _navigationService.NavigateToDialog("WithholdingView", vm);
                 invoice.WithholdingTaxAmountChanged -= WithholdingAmountChanged;
@@ -275,7 +275,7 @@ namespace Cuentas_por_pagar.ViewModel
                     ? invoice.Withholdings.Sum(e => e.Retencion)
                     : 0m;
 
-                invoice.Retenciones = invoice.MostrarEnDivisas && invoice.Factor != 0 ? (withholdingAmount / invoice.Factor) : withholdingAmount;
+                invoice.Retenciones = invoice.Show(withholdingAmount);
                 invoice.WithholdingTaxAmountChanged += WithholdingAmountChanged;
 
             }

@@ -95,9 +95,9 @@ namespace Entities.APPDtos.CXC
         public event Action<string>? OnIVAWithholdingAmountIsInvalid;
         public event PropertyChangedEventHandler? PropertyChanged;
 
-        private decimal Show(decimal amount) => MostrarEnDivisas && Factor != 0 ? amount / Factor : amount;
+        public decimal Show(decimal amount) => MostrarEnDivisas && Factor != 0 ? amount / Factor : amount;
 
-        private decimal ToBs(decimal amount) => MostrarEnDivisas && Factor != 0 ? amount * Factor : amount;
+        public decimal ToBs(decimal amount) => MostrarEnDivisas && Factor != 0 ? amount * Factor : amount;
 
         private void OnPropertyChanged(string propertyName)
         {
