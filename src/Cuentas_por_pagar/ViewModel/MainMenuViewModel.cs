@@ -504,7 +504,7 @@ namespace Cuentas_por_pagar.ViewModel
 
         private bool CanExecuteNextPageCommand(object obj)
         {
-            return _recordsFound > (_currentPageIndex + 1) * 30;
+            return _recordsFound > 30;
         }
 
         private bool CanExecutePreviousPageCommand(object obj)
