@@ -18,7 +18,7 @@ namespace Cuentas_por_pagar.Tests
         private readonly SaintDatabase _database = new SaintDatabase();
 
         [Fact]
-        public async Task J2_SavedConnectionIsEncryptedAndReadBack_AndAConnectionThatCannotOpenIsFalse()
+        public async Task SavedConnectionIsEncryptedAndReadBack_AndAConnectionThatCannotOpenIsFalse()
         {
             DatabaseService service = new DatabaseService(new CryptographyUtility());
             string? previous = File.Exists(ApplicationDbContext.ConnectionFilePath) ? File.ReadAllText(ApplicationDbContext.ConnectionFilePath) : null;
@@ -48,7 +48,7 @@ namespace Cuentas_por_pagar.Tests
         }
 
         [Fact]
-        public async Task J3_LoginGivesItsFourOutcomesAndKeepsTheCurrentUser()
+        public async Task LoginGivesItsFourOutcomesAndKeepsTheCurrentUser()
         {
             _database.Seed(new SSUSRSEntity { CodUsua = "001", Descrip = "ADMINISTRADOR", Password = "1234", Activo = 1 });
             SSUSRSService service = new SSUSRSService(new SSUSRSRepository(_database.NewContext()));
@@ -67,7 +67,7 @@ namespace Cuentas_por_pagar.Tests
         }
 
         [Fact]
-        public async Task J3_SaintConfigurationGivesTheRateSetsTheCurrentMonthAndAsksForOperationTypesOnlyWhenActive()
+        public async Task SaintConfigurationGivesTheRateSetsTheCurrentMonthAndAsksForOperationTypesOnlyWhenActive()
         {
             _database.Seed(new SACONFEntity { CodSucu = "00000", Factor = 36.5m, MesCurso = "202001" },
                 new SAOPEREntity { CodOper = "OP1", TipoOpe = 10, Clase = 1, Activo = 0 });
@@ -84,7 +84,7 @@ namespace Cuentas_por_pagar.Tests
         }
 
         [Fact]
-        public async Task J16_ConfigurationSavedIsLoadedAndSavingAgainReplacesIt()
+        public async Task ConfigurationSavedIsLoadedAndSavingAgainReplacesIt()
         {
             CXPConfiguratorService service = new CXPConfiguratorService(new CXPConfiguratorRepository(_database.NewContext()));
             Assert.Null((await service.GetCurrentConfiguration()).Item1);

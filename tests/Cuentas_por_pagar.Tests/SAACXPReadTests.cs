@@ -30,7 +30,7 @@ namespace Cuentas_por_pagar.Tests
         }
 
         [Fact]
-        public async Task J5_AccountStateListsTheDocumentsInTheRangeWithTheirAppliedLines()
+        public async Task AccountStateListsTheDocumentsInTheRangeWithTheirAppliedLines()
         {
             SAACXPEntity invoice = Document("10", "F-1", 1160, 660, _today);
             SAACXPEntity payment = Document("41", "PAG-1", 500, 0, _today);
@@ -50,7 +50,7 @@ namespace Cuentas_por_pagar.Tests
         }
 
         [Fact]
-        public async Task J6_PendingDocumentsAndAdvancesHaveBalanceAndAdvancesFollowTheRange()
+        public async Task PendingDocumentsAndAdvancesHaveBalanceAndAdvancesFollowTheRange()
         {
             _database.Seed(Document("10", "F-1", 1000, 1000, _today), Document("10", "F-PAID", 500, 0, _today), Document("21", "ND-1", 300, 300, _today),
                 Document("50", "A-1", 200, 200, _today), Document("30", "NC-1", 100, 100, _today), Document("50", "A-OLD", 400, 400, _today.AddMonths(-4)));
@@ -79,7 +79,7 @@ namespace Cuentas_por_pagar.Tests
         }
 
         [Fact]
-        public async Task J5_J7_TheFiveReadsOfASelectedProviderRunTogether()
+        public async Task TheFiveReadsOfASelectedProviderRunTogether()
         {
             _database.Seed(Document("10", "F-1", 1000, 1000, _today), Document("50", "A-1", 200, 200, _today),
                 Document("81", "20261200000001", 120, 0, _today), Document("20", "00000009", 30, 0, _today));
@@ -100,7 +100,7 @@ namespace Cuentas_por_pagar.Tests
         }
 
         [Fact]
-        public async Task J7_IVAAndISLRWithholdingsOfTheProviderAreListedByNumber()
+        public async Task IVAAndISLRWithholdingsOfTheProviderAreListedByNumber()
         {
             _database.Seed(Document("81", "20261200000001", 120, 0, _today), Document("20", "00000009", 30, 0, _today), Document("10", "F-1", 1000, 1000, _today));
 
@@ -109,7 +109,7 @@ namespace Cuentas_por_pagar.Tests
         }
 
         [Fact]
-        public async Task J11_InvoicesToPayAdvancesAndWithholdingNumbersAreReadForThePayment()
+        public async Task InvoicesToPayAdvancesAndWithholdingNumbersAreReadForThePayment()
         {
             SAACXPEntity invoice = Document("10", "F-1", 1160, 1160, _today);
             invoice.BaseImpo = 1000;
@@ -135,7 +135,7 @@ namespace Cuentas_por_pagar.Tests
         }
 
         [Fact]
-        public async Task J13_InvoiceDetailIsReadAndUpdatedKeepingBalancesAndLinks()
+        public async Task InvoiceDetailIsReadAndUpdatedKeepingBalancesAndLinks()
         {
             SAACXPEntity invoice = Document("10", "F-1", 1160, 1000, _today);
             invoice.BaseImpo = 1000;

@@ -52,7 +52,7 @@ namespace Cuentas_por_pagar.Tests
         }
 
         [Fact]
-        public async Task J8_InvoiceIsRegisteredWithItsBalanceAndRaisesTheProviderBalance()
+        public async Task InvoiceIsRegisteredWithItsBalanceAndRaisesTheProviderBalance()
         {
             var (nroUnico, success, _) = await NewService().RegisterCreditNote(new RegisterInvoiceDto { CodBene = "P1", TipoOpe = "10", NumeroD = "F-2", NroCtrol = "00-1", Factor = 10, InvoiceDate = _today, ExpirationDate = _today.AddDays(30), BaseImpo = 100, MtoTax = 16, Total = 116, Nota1 = "NOTA" });
 
@@ -66,7 +66,7 @@ namespace Cuentas_por_pagar.Tests
         }
 
         [Fact]
-        public async Task J9_CreditNoteLowersTheProviderBalanceAndStaysUsableAsAnAdvance()
+        public async Task CreditNoteLowersTheProviderBalanceAndStaysUsableAsAnAdvance()
         {
             var (nroUnico, success, _) = await NewService().RegisterCreditNote(new RegisterInvoiceDto { CodBene = "P1", TipoOpe = "30", NumeroD = "NC-1", Factor = 10, InvoiceDate = _today, TExento = 60, Total = 60 });
 
@@ -76,7 +76,7 @@ namespace Cuentas_por_pagar.Tests
         }
 
         [Fact]
-        public async Task J10_DebitNoteLowersTheInvoicesAndDocumentsAPositiveExchangeDifferenceWithACreditNote()
+        public async Task DebitNoteLowersTheInvoicesAndDocumentsAPositiveExchangeDifferenceWithACreditNote()
         {
             CxCPayDto note = Pay(500, 12);
             note.NroCtrol = "00-9";
@@ -94,7 +94,7 @@ namespace Cuentas_por_pagar.Tests
         }
 
         [Fact]
-        public async Task J11_PaymentWithWithholdingsLeavesTheRestPendingAdvancesCorrelativesAndMovesTheBank()
+        public async Task PaymentWithWithholdingsLeavesTheRestPendingAdvancesCorrelativesAndMovesTheBank()
         {
             CxCPayDto pay = Pay(620, 10, Transfer(380));
             CxCPayDetailedDto detail = pay.PaymentDetailed.Single();
@@ -128,7 +128,7 @@ namespace Cuentas_por_pagar.Tests
         }
 
         [Fact]
-        public async Task J11_ExcessPaymentBecomesAnAdvanceOnlyWhenAsked()
+        public async Task ExcessPaymentBecomesAnAdvanceOnlyWhenAsked()
         {
             var (_, _, notAsked, success, _) = await NewService().RegisterDocumentsPay(Pay(500, 10, Transfer(600)), null);
             Assert.True(success);
@@ -147,7 +147,7 @@ namespace Cuentas_por_pagar.Tests
         }
 
         [Fact]
-        public async Task J11_NegativeExchangeDifferenceIsADebitNote()
+        public async Task NegativeExchangeDifferenceIsADebitNote()
         {
             var (_, exchange, _, success, _) = await NewService().RegisterDocumentsPay(Pay(500, 8, Transfer(400, 8)), null);
 
@@ -159,7 +159,7 @@ namespace Cuentas_por_pagar.Tests
         }
 
         [Fact]
-        public async Task J11_AdvanceInstrumentTakesTheOldestAdvancesFirst()
+        public async Task AdvanceInstrumentTakesTheOldestAdvancesFirst()
         {
             SAACXPEntity oldest = new SAACXPEntity { CodProv = "P1", TipoCxP = "50", NumeroD = "A-1", Monto = 200, Saldo = 200, SaldoMEx = 20, Factor = 10, FechaE = _today.AddDays(-5) };
             SAACXPEntity newest = new SAACXPEntity { CodProv = "P1", TipoCxP = "30", NumeroD = "NC-1", Monto = 240, Saldo = 240, SaldoMEx = 20, Factor = 12, FechaE = _today.AddDays(-1) };
@@ -177,7 +177,7 @@ namespace Cuentas_por_pagar.Tests
         }
 
         [Fact]
-        public async Task J11_AFailedPaymentWritesNothing()
+        public async Task AFailedPaymentWritesNothing()
         {
             CxCPayDto pay = Pay(500, 10, Transfer(500));
             pay.PaymentDetailed.Add(new CxCPayDetailedDto { NroUnico = 999, AmountToPay = 100, OriginalExchangeRate = 10, ActualExchangeRate = 10 });
@@ -193,7 +193,7 @@ namespace Cuentas_por_pagar.Tests
         }
 
         [Fact]
-        public async Task J12_AdvanceIsRegisteredWithItsInstrumentsAndBankMovement()
+        public async Task AdvanceIsRegisteredWithItsInstrumentsAndBankMovement()
         {
             CxCPayDto advance = new CxCPayDto { CodBene = "P1", Document = "ANTICIPO", ExchangeRate = 40, FechaE = _today, PaymentInstruments = [Transfer(400, 40), Transfer(400, 40)] };
 
@@ -210,7 +210,7 @@ namespace Cuentas_por_pagar.Tests
         }
 
         [Fact]
-        public async Task J14_ReversingTheWithholdingsGivesTheirAmountsBack()
+        public async Task ReversingTheWithholdingsGivesTheirAmountsBack()
         {
             CxCPayDto pay = Pay(200, 10);
             pay.PaymentDetailed.Single().IVAWithholdingAmount = 120;

@@ -22,7 +22,7 @@ namespace Cuentas_por_pagar.Tests
         private readonly SaintDatabase _database = new SaintDatabase();
 
         [Fact]
-        public async Task J4_ProvidersAreFilteredByCodeNameOrRifOnlyWithBalanceAndPagedBy30()
+        public async Task ProvidersAreFilteredByCodeNameOrRifOnlyWithBalanceAndPagedBy30()
         {
             _database.Seed(Enumerable.Range(1, 35).Select(i => new SAPROVEntity { CodProv = $"P{i:D3}", Descrip = $"PROVEEDOR {i}", ID3 = $"J-{i}", Saldo = i % 2 }).ToArray());
             _database.Seed(new SAPROVEntity { CodProv = "X001", Descrip = "FERRETERIA", ID3 = "J-999" });
@@ -44,7 +44,7 @@ namespace Cuentas_por_pagar.Tests
         }
 
         [Fact]
-        public async Task J18_PaymentInstrumentsAreFilteredByTextAndTypeInPagesOf10()
+        public async Task PaymentInstrumentsAreFilteredByTextAndTypeInPagesOf10()
         {
             _database.Seed(Enumerable.Range(1, 12).Select(i => new SATARJEntity { CodTarj = $"T{i:D2}", Descrip = i <= 11 ? $"TRANSFERENCIA {i}" : "EFECTIVO", TipoIns = (short)(i <= 11 ? 3 : 0), Activo = 1 }).ToArray());
             _database.Seed(new SATARJEntity { CodTarj = "T99", Descrip = "TRANSFERENCIA INACTIVA", TipoIns = 3, Activo = 0 });
@@ -60,7 +60,7 @@ namespace Cuentas_por_pagar.Tests
         }
 
         [Fact]
-        public async Task J18_WithholdingSearchListsOnlyActiveWithholdingsOutOfTheIVABook()
+        public async Task WithholdingSearchListsOnlyActiveWithholdingsOutOfTheIVABook()
         {
             _database.Seed(new SATAXESEntity { CodTaxs = "R01", Descrip = "HONORARIOS", EsReten = 1, EsLibroI = 0, Activo = 1, MtoTax = 5 },
                 new SATAXESEntity { CodTaxs = "R02", Descrip = "FLETES", EsReten = 1, EsLibroI = 0, Activo = 1, MtoTax = 3 },
@@ -73,7 +73,7 @@ namespace Cuentas_por_pagar.Tests
         }
 
         [Fact]
-        public async Task J18_OperationTypesAndBankAccountsAreFoundByCodeAndListed()
+        public async Task OperationTypesAndBankAccountsAreFoundByCodeAndListed()
         {
             _database.Seed(new SAOPEREntity { CodOper = "PAGO", TipoOpe = 10, Clase = 1, Activo = 1 },
                 new SAOPEREntity { CodOper = "VENTA", TipoOpe = 9, Clase = 1, Activo = 1 },
@@ -101,7 +101,7 @@ namespace Cuentas_por_pagar.Tests
         }
 
         [Fact]
-        public async Task J17_ReportsAreAddedReplacedFoundByNameAndDeleted()
+        public async Task ReportsAreAddedReplacedFoundByNameAndDeleted()
         {
             ReportService service = new ReportService(new ReportRepository(_database.NewContext()));
 
