@@ -698,9 +698,9 @@ namespace Cuentas_por_pagar.ViewModel
                                 var paymentInstrumentToAdd = new OperationPaymentInstrumentDto
                                 {
                                     CodTarj = selectedPaymentInstrument.CodTarj,
-                                    TipoIns = (int)selectedPaymentInstrument.TipoIns,
+                                    TipoIns = selectedPaymentInstrument.TipoIns,
                                     Descrip = selectedPaymentInstrument.Descrip,
-                                    RefereLenght = (int)selectedPaymentInstrument.Minimo,
+                                    RefereLenght = selectedPaymentInstrument.Minimo,
                                     Clase = selectedPaymentInstrument.Clase,
                                     OriginalExchangeRate = totalReferentialAmount / totalUnusedReferentialAmount,
                                     ExchangeRate = ActualExchangeRate,
@@ -722,9 +722,9 @@ namespace Cuentas_por_pagar.ViewModel
                         var paymentInstrumentToAdd = new OperationPaymentInstrumentDto
                         {
                             CodTarj = selectedPaymentInstrument.CodTarj,
-                            TipoIns = (int)selectedPaymentInstrument.TipoIns,
+                            TipoIns = selectedPaymentInstrument.TipoIns,
                             Descrip = selectedPaymentInstrument.Descrip,
-                            RefereLenght = (int)selectedPaymentInstrument.Minimo,
+                            RefereLenght = selectedPaymentInstrument.Minimo,
                             Clase = selectedPaymentInstrument.Clase,
                             OriginalExchangeRate = selectedPaymentInstrument.Monto,
                             ExchangeRate = selectedPaymentInstrument.Monto > decimal.One ? selectedPaymentInstrument.Monto : ActualExchangeRate,

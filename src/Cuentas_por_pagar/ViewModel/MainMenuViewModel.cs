@@ -437,7 +437,7 @@ namespace Cuentas_por_pagar.ViewModel
 
             SSUSRSEntity user = _ssusrsService.GetCurrentUser();
             CurrentUser = user.Descrip;
-            ShowConfiguratorMenuButton = user.CodUsua == "001" ? true : false;
+            ShowConfiguratorMenuButton = user.CodUsua == "001";
             Workstation = saestaService.GetCurrentCodEsta();
             CurrentDate = DateTime.Now;
 

@@ -1,16 +1,3 @@
-using System.CodeDom.Compiler;
-using System.Diagnostics.CodeAnalysis;
-using System.Diagnostics.Tracing;
-using System.Resources;
-using System.Runtime.CompilerServices;
-using System.Runtime.Versioning;
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Interop;
-using System.Windows.Markup;
-using System.Windows.Media.Animation;
-using System.Windows.Media.Effects;
-
 namespace Cuentas_por_pagar.ViewModel
 {
     public class NotesViewModel : ViewModelBase

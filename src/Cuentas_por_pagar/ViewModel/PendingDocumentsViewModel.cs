@@ -96,11 +96,11 @@ namespace Cuentas_por_pagar.ViewModel
             }
         }
 
-        public decimal TotalAmountPaid => _invoicesToPay.Sum((InvoicesToPayDto e) => e.MontoAbonado);
+        public decimal TotalAmountPaid => _invoicesToPay.Sum(e => e.MontoAbonado);
 
-        public decimal TotalWithholdingsAmount => _invoicesToPay.Sum((InvoicesToPayDto e) => e.Retenciones);
+        public decimal TotalWithholdingsAmount => _invoicesToPay.Sum(e => e.Retenciones);
 
-        public decimal TotalIVAWithholdingAmount => _invoicesToPay.Sum((InvoicesToPayDto e) => e.RetencionIVA);
+        public decimal TotalIVAWithholdingAmount => _invoicesToPay.Sum(e => e.RetencionIVA);
 
         public decimal TotalAmountToPay
         {
@@ -123,7 +123,7 @@ namespace Cuentas_por_pagar.ViewModel
             }
         }
 
-        public decimal TotalPendingAmount => _invoicesToPay.Sum((InvoicesToPayDto e) => e.SaldoPendiente);
+        public decimal TotalPendingAmount => _invoicesToPay.Sum(e => e.SaldoPendiente);
 
         public ICommand CompletePayCommand { get; }
         public ICommand ApplyIVAWithholdingCommand { get; }
@@ -151,7 +151,7 @@ namespace Cuentas_por_pagar.ViewModel
             OnPropertyChanged("TotalWithholdingsAmount");
             OnPropertyChanged("TotalIVAWithholdingAmount");
             OnPropertyChanged("TotalPendingAmount");
-            return _invoicesToPay.Sum((InvoicesToPayDto e) => e.MontoAbonado + e.Retenciones + e.RetencionIVA) > 0m;
+            return _invoicesToPay.Sum(e => e.MontoAbonado + e.Retenciones + e.RetencionIVA) > 0m;
         }
 
         private async void ExecuteCompletePayCommand(object obj)
@@ -159,7 +159,7 @@ namespace Cuentas_por_pagar.ViewModel
             decimal actualExchangedRate = await _saconfService.GetCurrentExchangedRate();
             List<CxCPayDetailedDto> operations = new List<CxCPayDetailedDto>();
 
-            foreach (InvoicesToPayDto i in InvoicesToPay.Where((InvoicesToPayDto e) => e.MontoAbonado + e.Retenciones + e.RetencionIVA > 0m).ToList())
+            foreach (InvoicesToPayDto i in InvoicesToPay.Where(e => e.MontoAbonado + e.Retenciones + e.RetencionIVA > 0m).ToList())
             {
                 operations.Add(new CxCPayDetailedDto
                 {
@@ -221,7 +221,7 @@ namespace Cuentas_por_pagar.ViewModel
 
             ApplyIVAWithholdingViewModel vm = _scope.ResolveNamed<ApplyIVAWithholdingViewModel>("ApplyIVAWithholdingViewModel");
             vm.InvoicesToPay =
-                new ObservableCollection<InvoicesToPayDto>(InvoicesToPay.Where((InvoicesToPayDto e) =>
+                new ObservableCollection<InvoicesToPayDto>(InvoicesToPay.Where(e =>
                     e.RetenIVA == 0 && e.MtoTax > 0).ToList());
 
             if (vm.InvoicesToPay.Count == 0)
@@ -240,9 +240,7 @@ namespace Cuentas_por_pagar.ViewModel
         {
             _codProv = codProv;
 
-            (ICollection<InvoicesToPayDto>, bool, string) result = await _saacxpService.GetInvoicesToPayByCodProv(codProv);
-
-            (ICollection<InvoicesToPayDto> operations, bool successful, string message) = result;
+            (ICollection<InvoicesToPayDto> operations, bool successful, string message) = await _saacxpService.GetInvoicesToPayByCodProv(codProv);
 
             if (successful)
             {
@@ -254,7 +252,7 @@ namespace Cuentas_por_pagar.ViewModel
 
         private void WithholdingAmountChanged(int nrounico)
         {
-            InvoicesToPayDto invoice = _invoicesToPay.FirstOrDefault((InvoicesToPayDto e) => e.NroUnico == nrounico);
+            InvoicesToPayDto invoice = _invoicesToPay.FirstOrDefault(e => e.NroUnico == nrounico);
 
             if (invoice.BaseImpoServicios > 0m)
             {

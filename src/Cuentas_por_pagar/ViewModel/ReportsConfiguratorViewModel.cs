@@ -104,9 +104,9 @@ namespace Cuentas_por_pagar.ViewModel
         public void EditReport(int reportID)
         {
             using var report = new FastReport.Report();
-            report.FileName = Reports.FirstOrDefault((ReportEntity e) => e.ID == reportID).Name;
+            report.FileName = Reports.FirstOrDefault(e => e.ID == reportID).Name;
 
-            report.LoadFromString(Reports.FirstOrDefault((ReportEntity e) => e.ID == reportID).Report);
+            report.LoadFromString(Reports.FirstOrDefault(e => e.ID == reportID).Report);
 
             if (report.Dictionary.Connections.Count == 0)
             {
@@ -132,8 +132,8 @@ namespace Cuentas_por_pagar.ViewModel
             try
             {
                 using var report = new FastReport.Report();
-                report.FileName = Reports.FirstOrDefault((ReportEntity e) => e.ID == reportID).Name;
-                report.LoadFromString(Reports.FirstOrDefault((ReportEntity e) => e.ID == reportID).Report);
+                report.FileName = Reports.FirstOrDefault(e => e.ID == reportID).Name;
+                report.LoadFromString(Reports.FirstOrDefault(e => e.ID == reportID).Report);
                 report.Dictionary.Connections[0].ConnectionString = _databaseService.GetConnectionString();
                 report.Prepare();
                 report.Show();
@@ -144,9 +144,9 @@ namespace Cuentas_por_pagar.ViewModel
             }
         }
 
-        public async System.Threading.Tasks.Task RemoveReport(int reportID)
+        public async Task RemoveReport(int reportID)
         {
-            var reportToDelete = Reports.FirstOrDefault((ReportEntity e) => e.ID == reportID);
+            var reportToDelete = Reports.FirstOrDefault(e => e.ID == reportID);
             var result = System.Windows.Forms.MessageBox.Show($"¿Estás seguro de que deseas eliminar el reporte {reportToDelete.Name}?", "Confirmar eliminación", System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Warning);
             
             if (result == System.Windows.Forms.DialogResult.Yes)
@@ -167,7 +167,7 @@ namespace Cuentas_por_pagar.ViewModel
 
         public void SelectReport(int reportID)
         {
-            SelectedReport = Reports.FirstOrDefault((ReportEntity e) => e.ID == reportID);
+            SelectedReport = Reports.FirstOrDefault(e => e.ID == reportID);
             OperationComplete = true;
             OnPropertyChanged("OperationComplete");
         }

@@ -147,12 +147,12 @@ namespace Cuentas_por_pagar.ViewModel.Search
 
         private bool CanExecutePrevPageCommand(object obj)
         {
-            return _currentPageIndex > 0 ? true : false;
+            return _currentPageIndex > 0;
         }
 
         private bool CanExecuteNextPageCommand(object obj)
         {
-            return _recordsFound > 10 ? true : false;
+            return _recordsFound > 10;
         }
 
         private void ExecuteSelectCommand(object obj)
