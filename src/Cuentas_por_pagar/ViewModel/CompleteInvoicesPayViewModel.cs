@@ -434,8 +434,8 @@ namespace Cuentas_por_pagar.ViewModel
 
             OperationTypeAreRequired = await _saconfService.GetOperationTypeAreRequieredValue();
 
-            var (cxpConfigurator, timeCalendarError, timeCalendarErrorMessage) = await _cxpConfiguratorService.GetCurrentConfiguration();
-            if (timeCalendarError)
+            var (cxpConfigurator, configurationLoaded, configurationErrorMessage) = await _cxpConfiguratorService.GetCurrentConfiguration();
+            if (configurationLoaded)
             {
                 if (cxpConfigurator == null)
                 {
@@ -458,7 +458,7 @@ namespace Cuentas_por_pagar.ViewModel
             }
             else
             {
-                System.Windows.Forms.MessageBox.Show("Error al cargar la configuración: " + timeCalendarErrorMessage, "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                System.Windows.Forms.MessageBox.Show("Error al cargar la configuración: " + configurationErrorMessage, "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
 
             IVAWithholdingNumber = await _sacorrelsisService.GetCurrentCorrel("PrxRetenIVA");
@@ -627,8 +627,8 @@ namespace Cuentas_por_pagar.ViewModel
                 };
                 foreach (var report in reportsToPrint.Where(e => e.printReport).ToList())
                 {
-                    var (reportData, reportDataError, reportDataErrorMessage) = await _reportService.GetReportByName(report.reportName);
-                    if (reportDataError)
+                    var (reportData, reportDataLoaded, reportDataErrorMessage) = await _reportService.GetReportByName(report.reportName);
+                    if (reportDataLoaded)
                     {
                         if (reportData != null)
                         {
@@ -690,8 +690,8 @@ namespace Cuentas_por_pagar.ViewModel
 
                     if (selectedPaymentInstrument.TipoIns == 6)
                     {
-                        var (totalReferentialAmount, totalUnusedReferentialAmount, advancesError, advancesErrorMessage) = await _saacxpService.GetAdvancesByCodProv(_codProv);
-                        if (advancesError)
+                        var (totalReferentialAmount, totalUnusedReferentialAmount, advancesLoaded, advancesErrorMessage) = await _saacxpService.GetAdvancesByCodProv(_codProv);
+                        if (advancesLoaded)
                         {
                             if (totalReferentialAmount > decimal.Zero)
                             {
@@ -743,8 +743,8 @@ namespace Cuentas_por_pagar.ViewModel
         {
             if (!string.IsNullOrEmpty(CodOper))
             {
-                var (operationType, operationTypeSearchError, operationTypeSearchErrorMessage) = await _saoperService.GetByCodOper(10, 1, CodOper);
-                if (operationTypeSearchError)
+                var (operationType, operationTypeSearchSucceeded, operationTypeSearchErrorMessage) = await _saoperService.GetByCodOper(10, 1, CodOper);
+                if (operationTypeSearchSucceeded)
                 {
                     if (operationType != null)
                     {
@@ -770,8 +770,8 @@ namespace Cuentas_por_pagar.ViewModel
         {
             if (!string.IsNullOrEmpty(CodCta))
             {
-                var (bankAccount, bankAccountSearchError, bankAccountSearchErrorMessage) = await _sbctasService.SearchBankAccountByCodCta(CodCta, 0);
-                if (bankAccountSearchError)
+                var (bankAccount, bankAccountSearchSucceeded, bankAccountSearchErrorMessage) = await _sbctasService.SearchBankAccountByCodCta(CodCta, 0);
+                if (bankAccountSearchSucceeded)
                 {
                     if (bankAccount != null)
                     {

@@ -93,7 +93,7 @@ namespace Cuentas_por_pagar.ViewModel
             _navigationService = navigationService;
 
             SearchAccountCommand = new ViewModelCommand(ExecuteSearchAccountCommand);
-            SaveConfigurationCommand = new ViewModelCommand(ExecuteSaveConfigurationCommand, CanExecuteSearchCompleteOperation);
+            SaveConfigurationCommand = new ViewModelCommand(ExecuteSaveConfigurationCommand, CanExecuteSaveConfigurationCommand);
             OpenReportBuilderCommand = new ViewModelCommand(ExecuteOpenReportBuilderCommand);
             
             LoadConfiguration();
@@ -106,7 +106,7 @@ namespace Cuentas_por_pagar.ViewModel
         #region PRIVATE METHODS
 
         
-        private bool CanExecuteSearchCompleteOperation(object obj)
+        private bool CanExecuteSaveConfigurationCommand(object obj)
         {
             if(RegisterInBank && Account == null)
                 return false;

@@ -898,11 +898,11 @@ namespace Cuentas_por_pagar.ViewModel
 
         public async Task SearchProviders()
         {
-            (ObservableCollection<SAPROVEntity> customers, int quantity, bool success, string message) = await _saprovService.GetAllWithFilterAsync(Filter, OnlyWithBalance, (_currentPageIndex * 30), 30);
+            (ObservableCollection<SAPROVEntity> providers, int quantity, bool success, string message) = await _saprovService.GetAllWithFilterAsync(Filter, OnlyWithBalance, (_currentPageIndex * 30), 30);
 
             if (success)
             {
-                Providers = customers;
+                Providers = providers;
                 _recordsFound = quantity;
             }
             else

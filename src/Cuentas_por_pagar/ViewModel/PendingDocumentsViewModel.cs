@@ -215,7 +215,7 @@ namespace Cuentas_por_pagar.ViewModel
 
         private void ExecuteApplyIVAWithholdingCommand(object obj)
         {
-            bool temp = AmountInDollars;
+            bool previousAmountInDollars = AmountInDollars;
 
             AmountInDollars = false;
 
@@ -226,14 +226,14 @@ namespace Cuentas_por_pagar.ViewModel
 
             if (vm.InvoicesToPay.Count == 0)
             {
-                AmountInDollars = temp;
+                AmountInDollars = previousAmountInDollars;
                 System.Windows.Forms.MessageBox.Show("No hay documentos pendientes que cumplan con los requisitos para aplicar retención de IVA.\n\n- El documento no debe tener retención de IVA aplicada.\n- El monto del IVA debe ser mayor a cero.", "Información", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
                 return;
             }
 
             _navigationService.NavigateToDialog("ApplyIVAWithholdingView", vm);
 
-            AmountInDollars = temp;
+            AmountInDollars = previousAmountInDollars;
         }
 
         public async Task<string> LoadPendingDocuments(string codProv)

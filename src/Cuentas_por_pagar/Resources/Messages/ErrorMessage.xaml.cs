@@ -1,6 +1,6 @@
 using System.Windows;
 
-namespace Cuentas_por_cobrar.Resources.Messages
+namespace Cuentas_por_pagar.Resources.Messages
 {
     /// <summary>
     /// Lógica de interacción para ErrorMessage.xaml
