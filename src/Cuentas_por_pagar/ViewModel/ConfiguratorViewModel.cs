@@ -1,6 +1,3 @@
-using appEntities = Entities.APPEntities;
-using saintEntities = Entities.SAINTEntities;
-using service = Services;
 using Autofac;
 using Cuentas_por_pagar.View;
 using Cuentas_por_pagar.View.Search;
@@ -15,6 +12,7 @@ using Entities.SAINTEntities;
 using Services.CXPConfiguratorService;
 using Services.DatabaseService;
 using Services.SAESTAService;
+using Services.SBCTASService;
 
 namespace Cuentas_por_pagar.ViewModel
 {
@@ -26,13 +24,13 @@ namespace Cuentas_por_pagar.ViewModel
 
         private bool _registerInBank;
         private string _codAccount;
-        private saintEntities.SBCTASEntity _account;
+        private SBCTASEntity _account;
         private bool _takeAccountInTransaction;
 
         private readonly ICXPConfiguratorService _configuratorService;
-        private readonly Services.SBCTASService.ISBCTASService _sbctasService;
+        private readonly ISBCTASService _sbctasService;
 
-        private readonly Autofac.ILifetimeScope _scope;
+        private readonly ILifetimeScope _scope;
         private readonly INavigationService _navigationService;
 
         #endregion
@@ -53,7 +51,7 @@ namespace Cuentas_por_pagar.ViewModel
             set { _codAccount = value; OnPropertyChanged(nameof(CodAccount)); }
         }
 
-        public saintEntities.SBCTASEntity Account
+        public SBCTASEntity Account
         {
             get => _account;
             set { _account = value; OnPropertyChanged(nameof(Account)); }
@@ -83,8 +81,8 @@ namespace Cuentas_por_pagar.ViewModel
 
         public ConfiguratorViewModel(
             ICXPConfiguratorService configuratorService,
-            Services.SBCTASService.ISBCTASService sbctasService,
-            Autofac.ILifetimeScope scope,
+            ISBCTASService sbctasService,
+            ILifetimeScope scope,
             INavigationService navigationService)
         {
             _configuratorService = configuratorService;
@@ -120,8 +118,6 @@ namespace Cuentas_por_pagar.ViewModel
             if(await reportsConfiguratorViewModel.Initialize())
             {
                 _navigationService.NavigateToDialog(nameof(ReportsConfiguratorView), reportsConfiguratorViewModel);
-
-                var operationComplete = reportsConfiguratorViewModel.OperationComplete;
             }
         }
 

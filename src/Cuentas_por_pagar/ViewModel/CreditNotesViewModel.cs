@@ -1,11 +1,9 @@
-using appDtos = Entities.APPDtos.CXC;
-using appEntities = Entities.APPEntities;
-using saintEntities = Entities.SAINTEntities;
-using service = Services;
 using Autofac;
 using Cuentas_por_pagar.NavigationService;
 using Cuentas_por_pagar.ViewModel.Search;
+using Entities.APPDtos.CXC;
 using Entities.APPEntities;
+using Entities.SAINTEntities;
 using FastReport;
 using Services;
 using System;
@@ -14,6 +12,7 @@ using System.Windows.Forms;
 using System.Windows.Input;
 using Services.DatabaseService;
 using Services.ReportService;
+using Services.SAACXPService;
 using Services.SACONFService;
 using Services.SAESTAService;
 using Services.SAOPERService;
@@ -37,7 +36,7 @@ namespace Cuentas_por_pagar.ViewModel
         private decimal _exchangeRate;
         private decimal _exemptBase;
         private decimal _taxableBase;
-        private saintEntities.SAOPEREntity _operationType;
+        private SAOPEREntity _operationType;
         private string _codOper;
         private string _note1;
         private string _note2;
@@ -53,14 +52,14 @@ namespace Cuentas_por_pagar.ViewModel
         private bool _operationTypeAreRequired;
         private bool _printVoucher;
 
-        private readonly Services.SAESTAService.ISAESTAService _saestaService;
-        private readonly Services.SACONFService.ISACONFService _saconfService;
-        private readonly Services.SSUSRSService.ISSUSRSService _ssusrsService;
-        private readonly Services.SAACXPService.ISAACXPService _saacxpService;
-        private readonly Services.SAOPERService.ISAOPERService _saoperService;
+        private readonly ISAESTAService _saestaService;
+        private readonly ISACONFService _saconfService;
+        private readonly ISSUSRSService _ssusrsService;
+        private readonly ISAACXPService _saacxpService;
+        private readonly ISAOPERService _saoperService;
 
         private readonly INavigationService _navigationService;
-        private readonly Autofac.ILifetimeScope _scope;
+        private readonly ILifetimeScope _scope;
 
         private readonly IDatabaseService _databaseService;
         private readonly IReportService _reportService;
@@ -177,7 +176,7 @@ namespace Cuentas_por_pagar.ViewModel
         public decimal TotalAmmount => ExemptBase + TaxableBase + Taxes;
         public decimal ReferentialTotalAmmount => ReferentialExemptBase + ReferentialTaxableBase + ReferentialTaxes;
 
-        public saintEntities.SAOPEREntity OperationType
+        public SAOPEREntity OperationType
         {
             get => _operationType;
             set { _operationType = value;
@@ -234,15 +233,15 @@ namespace Cuentas_por_pagar.ViewModel
 
         #region CONSTRUCTOR
         public CreditNotesViewModel(
-            Services.SAESTAService.ISAESTAService saestaService,
-            Services.SACONFService.ISACONFService saconfService,
-            Services.SSUSRSService.ISSUSRSService ssusrsService,
-            Services.SAOPERService.ISAOPERService saoperService,
+            ISAESTAService saestaService,
+            ISACONFService saconfService,
+            ISSUSRSService ssusrsService,
+            ISAOPERService saoperService,
             INavigationService navigationService,
-            Services.SAACXPService.ISAACXPService saacxpService,
-            Autofac.ILifetimeScope scope,
-            Services.DatabaseService.IDatabaseService databaseService,
-            Services.ReportService.IReportService reportService)
+            ISAACXPService saacxpService,
+            ILifetimeScope scope,
+            IDatabaseService databaseService,
+            IReportService reportService)
         {
             _saestaService = saestaService;
             _saconfService = saconfService;
@@ -289,7 +288,7 @@ namespace Cuentas_por_pagar.ViewModel
         {
             _canPressCompleteButton = false;
             
-            appDtos.RegisterInvoiceDto creditNote = new appDtos.RegisterInvoiceDto
+            RegisterInvoiceDto creditNote = new RegisterInvoiceDto
             {
                 CodBene = CodProv,
                 TipoOpe = _internalOperationType == 0 ? "10" : "30",
