@@ -10,7 +10,7 @@ using System.Windows.Interop;
 namespace Cuentas_por_pagar.View
 {
     /// <summary>
-    /// Lógica de interacción para ReportsConfigurator.xaml
+    /// Lógica de interacción para ReportsConfiguratorView.xaml
     /// </summary>
     public partial class ReportsConfiguratorView : Window
     {
