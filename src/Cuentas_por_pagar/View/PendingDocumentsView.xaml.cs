@@ -48,10 +48,9 @@ namespace Cuentas_por_pagar.View
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            var vm = (PendingDocumentsViewModel)DataContext;
-            _viewModel = vm;
-            vm.CloseWindow += FinishOperation;
-            if (!vm.ShowWithholdingColumns)
+            _viewModel = (PendingDocumentsViewModel)DataContext;
+            _viewModel.CloseWindow += FinishOperation;
+            if (!_viewModel.ShowWithholdingColumns)
             {
                 dgtcWithholdings.Visibility = Visibility.Collapsed;
                 dgtcIVAWithholding.Visibility = Visibility.Collapsed;
@@ -71,7 +70,7 @@ namespace Cuentas_por_pagar.View
             this.Close();
         }
 
-        private void Window_PreviewKeyDown(object skender, KeyEventArgs e)
+        private void Window_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Escape)
             {
