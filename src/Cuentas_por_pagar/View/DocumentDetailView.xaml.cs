@@ -96,8 +96,7 @@ namespace Cuentas_por_pagar.View
         //Evento del control.
         private async void tbxCodOper_LostFocus(object sender, RoutedEventArgs e)
         {
-            var codOper = tbxCodOper.GetBindingExpression(TextBox.TextProperty);
-            codOper?.UpdateSource();
+            tbxCodOper.GetBindingExpression(TextBox.TextProperty)?.UpdateSource();
 
             await _viewModel.SearchOperationTypeByCodOper();
         }

@@ -483,9 +483,7 @@ namespace Cuentas_por_pagar.ViewModel
         {
             var vm = _scope.ResolveNamed<OperationTypeSearchViewModel>("OperationTypeSearchViewModel");
 
-            var result = await vm.Initialize(10, 1);
-
-            if (result)
+            if (await vm.Initialize(10, 1))
             {
                 _navigationService.NavigateToDialog("OperationTypeSearchView", vm);
 
