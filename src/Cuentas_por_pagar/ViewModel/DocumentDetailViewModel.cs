@@ -172,7 +172,7 @@ namespace Cuentas_por_pagar.ViewModel
 
         public decimal RefSubtotal
         {
-            get { return ExchangeRate != 0 ? _subtotal / ExchangeRate : 0; }
+            get { return ToReferential(_subtotal); }
             set { Subtotal = ExchangeRate * value; }
         }
 
@@ -196,7 +196,7 @@ namespace Cuentas_por_pagar.ViewModel
 
         public decimal RefFirstDiscount
         {
-            get { return ExchangeRate != 0 ? _firstDiscount / ExchangeRate : 0; }
+            get { return ToReferential(_firstDiscount); }
             set { FirstDiscount = ExchangeRate * value; }
         }
 
@@ -220,7 +220,7 @@ namespace Cuentas_por_pagar.ViewModel
 
         public decimal RefSecondDiscount
         {
-            get { return ExchangeRate != 0 ? _secondDiscount / ExchangeRate : 0; }
+            get { return ToReferential(_secondDiscount); }
             set { SecondDiscount = ExchangeRate * value; }
         }
 
@@ -244,7 +244,7 @@ namespace Cuentas_por_pagar.ViewModel
 
         public decimal RefFreight
         {
-            get { return ExchangeRate != 0 ? _freight / ExchangeRate : 0; }
+            get { return ToReferential(_freight); }
             set { Freight = ExchangeRate * value; }
         }
 
@@ -255,7 +255,7 @@ namespace Cuentas_por_pagar.ViewModel
 
         public decimal RefNetTotal
         {
-            get { return ExchangeRate != 0 ? NetTotal / ExchangeRate : 0; }
+            get { return ToReferential(NetTotal); }
         }
 
         private decimal _exemptAmount;
@@ -287,7 +287,7 @@ namespace Cuentas_por_pagar.ViewModel
 
         public decimal RefExemptAmount
         {
-            get { return ExchangeRate != 0 ? _exemptAmount / ExchangeRate : 0; }
+            get { return ToReferential(_exemptAmount); }
             set { ExemptAmount = ExchangeRate * value; }
         }
 
@@ -321,7 +321,7 @@ namespace Cuentas_por_pagar.ViewModel
 
         public decimal RefTaxableAmount
         {
-            get { return ExchangeRate != 0 ? TaxableAmount / ExchangeRate : 0; }
+            get { return ToReferential(TaxableAmount); }
             set { TaxableAmount = ExchangeRate * value; }
         }
 
@@ -344,7 +344,7 @@ namespace Cuentas_por_pagar.ViewModel
 
         public decimal RefTaxAmount 
         {
-            get { return ExchangeRate != 0 ? _taxAmount / ExchangeRate : 0; }
+            get { return ToReferential(_taxAmount); }
             set { TaxAmount = ExchangeRate * value; }
         }
 
@@ -371,8 +371,10 @@ namespace Cuentas_por_pagar.ViewModel
 
         public decimal RefTotalAmount
         {
-            get { return ExchangeRate != 0 ? TotalAmount / ExchangeRate : 0; }
+            get { return ToReferential(TotalAmount); }
         }
+
+        private decimal ToReferential(decimal amount) => ExchangeRate != 0 ? amount / ExchangeRate : 0;
 
         //Detalles
         private List<DocumentDetailedItemDto> _items = default!;

@@ -16,12 +16,14 @@ namespace Entities.APPDtos.CXC
         public bool ApplyExchangeDifference { get; set; }
         public ICollection<OperationWithholdingsDto>? Withholdings { get; set; }
 
-        public decimal ReferentialAmountToPay => OriginalExchangeRate != 0 ? AmountToPay / OriginalExchangeRate : 0;
-        public decimal ReferentialWithholdingAmount => OriginalExchangeRate != 0 ? WithholdingAmount / OriginalExchangeRate : 0;
-        public decimal ReferentialIVAWithholdingAmount => OriginalExchangeRate != 0 ? IVAWithholdingAmount / OriginalExchangeRate : 0;
+        public decimal ReferentialAmountToPay => ToReferential(AmountToPay);
+        public decimal ReferentialWithholdingAmount => ToReferential(WithholdingAmount);
+        public decimal ReferentialIVAWithholdingAmount => ToReferential(IVAWithholdingAmount);
         public decimal Subtotal => AmountToPay - WithholdingAmount - IVAWithholdingAmount;
-        public decimal ReferentialSubtotal => OriginalExchangeRate != 0 ? Subtotal / OriginalExchangeRate : 0;
+        public decimal ReferentialSubtotal => ToReferential(Subtotal);
         public decimal ExchangeDifference => ApplyExchangeDifference && OriginalExchangeRate != 0 ? ReferentialSubtotal * ActualExchangeRate - Subtotal : 0;
         public decimal TotalAmountToPay => Subtotal + ExchangeDifference;
+
+        private decimal ToReferential(decimal amount) => OriginalExchangeRate != 0 ? amount / OriginalExchangeRate : 0;
     }
 }
